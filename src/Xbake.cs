@@ -215,7 +215,7 @@ namespace BelbeVan.GH
                 if (list.Count == 0) return ids;
 
                 // An unset or invalid basepoint falls back to the centroid of the block members.
-                Point3d bp = basePt.IsValid ? basePt : BlockUtils.GetCentroid(list);
+                Point3d bp = basePt.IsValid ? basePt : GetCentroid(list);
                 return BlockUtils.CreateAndInsertBlockFromGeometries(doc, list, attrs, bp, ref blockName, replace);
             }
             else

@@ -483,6 +483,17 @@ namespace BelbeVan.Helps
             return uri;
         }
 
+        /// <summary>
+        /// Lỗi 4xx là server từ chối bản quyền; quá thời gian (408), quá tải (429) và lỗi 5xx là sự cố mạng/server.
+        /// </summary>
+        private static bool IsAuthoritativeDeny(HttpStatusCode statusCode)
+        {
+            var code = (int)statusCode;
+            return code >= 400 && code < 500
+                && statusCode != HttpStatusCode.RequestTimeout
+                && statusCode != HttpStatusCode.TooManyRequests;
+        }
+
         private static string MaskMachineId(string value)
         {
             return value.Length > 16 ? value[..8] + "…" + value[^6..] : value;
@@ -498,6 +509,8 @@ namespace BelbeVan.Helps
             public string ProductId { get; set; } = string.Empty;
             public string MachineId { get; set; } = string.Empty;
             public string LicenseKey { get; set; } = string.Empty;
+
+            public LicenseCache Clone() => (LicenseCache)MemberwiseClone();
         }
 
         private sealed class ServerResponse
