@@ -231,7 +231,8 @@ namespace Rhino.Geometry
             var weld = new PointWeld(Poly.Weld);
             var ids = faces.Select(f => f.L.Select(l => l.Select(weld.Add).ToList()).ToList()).ToList();
             var P = weld.Points;
-            var segBoxes = new List<(int f, int l, int i)>();
+            var byX = Enumerable.Range(0, P.Count).OrderBy(i => P[i].X).ToArray();
+            var xs = byX.Select(i => P[i].X).ToArray();
             // A vertex lying inside another loop's segment is inserted into that segment.
             for (int fi = 0; fi < ids.Count; fi++)
                 for (int li = 0; li < ids[fi].Count; li++)
@@ -243,12 +244,16 @@ namespace Rhino.Geometry
                         Point3d pa = P[a], pb = P[b]; var d = pb - pa; double l2 = d * d;
                         if (l2 <= 0) continue;
                         var onSeg = new List<(double t, int v)>();
-                        for (int v = 0; v < P.Count; v++)
+                        double lo = Math.Min(pa.X, pb.X) - 1e-6;
+                        int k0 = Array.BinarySearch(xs, lo);
+                        k0 = k0 < 0 ? ~k0 : k0;
+                        while (k0 > 0 && xs[k0 - 1] >= lo) k0--;
+                        for (int k = k0; k < xs.Length && xs[k] <= Math.Max(pa.X, pb.X) + 1e-6; k++)
                         {
+                            int v = byX[k];
                             if (v == a || v == b) continue;
                             var pv = P[v];
-                            if (pv.X < Math.Min(pa.X, pb.X) - 1e-6 || pv.X > Math.Max(pa.X, pb.X) + 1e-6 ||
-                                pv.Y < Math.Min(pa.Y, pb.Y) - 1e-6 || pv.Y > Math.Max(pa.Y, pb.Y) + 1e-6 ||
+                            if (pv.Y < Math.Min(pa.Y, pb.Y) - 1e-6 || pv.Y > Math.Max(pa.Y, pb.Y) + 1e-6 ||
                                 pv.Z < Math.Min(pa.Z, pb.Z) - 1e-6 || pv.Z > Math.Max(pa.Z, pb.Z) + 1e-6) continue;
                             double t = ((pv - pa) * d) / l2;
                             if (t <= 0 || t >= 1) continue;
