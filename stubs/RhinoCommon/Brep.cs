@@ -41,7 +41,9 @@ namespace Rhino.Geometry
         public bool IsSolid => faces.Count > 0 && Edges.All(e => e.Uses == 2);
         public override bool IsValid => faces.Count > 0 && faces.All(f => f.Pl.IsValid && f.L.Count > 0 && f.L[0].Count >= 3);
 
-        internal void Touch() { edges = null; verts = null; srfs = null; }
+        BoundingBox? box;
+        BoundingBox Box3() => box ??= GetBoundingBox(true);
+        internal void Touch() { edges = null; verts = null; srfs = null; box = null; }
 
         /// <summary>Adds a face on a plane; loops are reoriented (outer counter-clockwise about the plane normal, holes clockwise).</summary>
         internal BrepFace AddFace(Plane plane, IEnumerable<IList<Point3d>> loops)
@@ -118,6 +120,9 @@ namespace Rhino.Geometry
         public bool IsPointInside(Point3d point, double tolerance, bool strictlyInside)
         {
             if (!IsSolid || !point.IsValid) return false;
+            var bb = Box3(); double e = Math.Max(tolerance, 1e-9);
+            if (point.X < bb.Min.X - e || point.Y < bb.Min.Y - e || point.Z < bb.Min.Z - e ||
+                point.X > bb.Max.X + e || point.Y > bb.Max.Y + e || point.Z > bb.Max.Z + e) return false;
             if (ClosestPoint(point).DistanceTo(point) <= Math.Max(tolerance, 1e-9)) return !strictlyInside;
             var dirs = new[] { new Vector3d(0.5773, 0.5779, 0.5769), new Vector3d(-0.3121, 0.8329, 0.4571), new Vector3d(0.7071, -0.1113, -0.6983) };
             int votes = 0;
