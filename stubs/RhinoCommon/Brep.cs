@@ -102,7 +102,6 @@ namespace Rhino.Geometry
         internal void FlipAll() { foreach (var f in faces) f.Flip(); Touch(); }
 
         public double GetArea() => faces.Sum(f => f.Area);
-        public double GetVolume() => VolumeMassProperties.Compute(this)?.Volume ?? 0;
 
         public Point3d ClosestPoint(Point3d testPoint)
         {

@@ -15,9 +15,6 @@ namespace Rhino.Geometry
         public int EdgeIndex { get; }
         public Point3d PointAtStart { get; }
         public Point3d PointAtEnd { get; }
-        public BrepVertex StartVertex => Owner.Vertices[V0];
-        public BrepVertex EndVertex => Owner.Vertices[V1];
-        public int[] AdjacentFaces() => FaceIdx.ToArray();
         public Curve DuplicateCurve() => new LineCurve(PointAtStart, PointAtEnd);
     }
 }

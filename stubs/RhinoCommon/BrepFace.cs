@@ -16,10 +16,8 @@ namespace Rhino.Geometry
 
         internal BrepFace(Brep owner, Plane plane, List<List<Point3d>> loops) { Owner = owner; Pl = plane; L = loops; }
 
-        public int FaceIndex { get { Owner.Build(); return Index; } }
         public Brep Brep => Owner;
         public BrepLoopList Loops { get { Owner.Build(); return LoopList; } }
-        public BrepLoop OuterLoop => Loops[0];
 
         internal double Area => L.Sum(l => Poly.Newell(l) * Pl.ZAxis);
 

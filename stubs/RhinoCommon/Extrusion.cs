@@ -12,8 +12,6 @@ namespace Rhino.Geometry
         internal Extrusion(Curve profile, Vector3d direction) { this.profile = profile.DuplicateCurve(); dir = direction; }
 
         public override bool IsValid => profile != null && profile.IsValid && !dir.IsTiny();
-        public Curve PathStart => profile.DuplicateCurve();
-        public Vector3d PathDirection => dir;
 
         public override Brep ToBrep()
         {

@@ -10,6 +10,5 @@ namespace Rhino.Geometry
         public int C { get; set; }
         public int D { get; set; }
         public bool IsTriangle => C == D;
-        public bool IsQuad => C != D;
     }
 }

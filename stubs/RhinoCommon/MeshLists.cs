@@ -14,7 +14,6 @@ namespace Rhino.Geometry
         public int Add(double x, double y, double z) => Add(new Point3d(x, y, z));
         public int Add(Point3f vertex) => Add(new Point3d(vertex.X, vertex.Y, vertex.Z));
         public int Add(Point3d vertex) { m.V.Add(vertex); if (m.N.Count > 0) m.N.Clear(); return m.V.Count - 1; }
-        public Point3d[] ToPoint3dArray() => m.V.ToArray();
 
         /// <summary>Joins vertices at the same position (and, unless ignored, with the same normal).</summary>
         public bool CombineIdentical(bool ignoreNormals, bool ignoreAdditional)

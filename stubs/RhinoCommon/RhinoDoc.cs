@@ -29,7 +29,6 @@ namespace Rhino
     public static class RhinoApp
     {
         public static string CommandHistoryWindowText { get; private set; } = "";
-        public static void ClearCommandHistoryWindow() => CommandHistoryWindowText = "";
 
         public static bool RunScript(string script, bool echo)
         {

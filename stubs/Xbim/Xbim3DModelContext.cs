@@ -66,7 +66,7 @@ namespace Xbim.ModelGeometry.Scene
             return new XbimMatrix3D(x, y, z);
         }
 
-        /// <summary>Coordinates → IFCCARTESIANPOINTLIST3D; CoordIndex (4th argument): 1-based triples, through PnIndex when given.</summary>
+        /// <summary>Coordinates → IFCCARTESIANPOINTLIST3D; CoordIndex (4th argument): 1-based triples.</summary>
         private XbimShapeTriangulation Triangulate(StepEntity fs)
         {
             Exception Bad(string why) => new FormatException($"#{fs.Id}=IFCTRIANGULATEDFACESET: {why}.");
@@ -75,7 +75,6 @@ namespace Xbim.ModelGeometry.Scene
                 throw Bad("Coordinates is not an IFCCARTESIANPOINTLIST3D");
             var vertices = coords.Select(o => o is List<object> c ? new XbimPoint3D(Num(c, 0), Num(c, 1), Num(c, 2)) : default).ToList();
             if (fs.Args.Count < 4 || fs.Args[3] is not List<object> triples) throw Bad("CoordIndex is missing");
-            var pn = fs.Args.Count > 4 ? fs.Args[4] as List<object> : null;
             var indices = new List<int>();
             foreach (var t in triples)
             {
@@ -83,7 +82,6 @@ namespace Xbim.ModelGeometry.Scene
                 foreach (var o in tri)
                 {
                     int k = o is double d ? (int)d : 0;
-                    if (pn is { Count: > 0 }) k = k >= 1 && k <= pn.Count && pn[k - 1] is double q ? (int)q : 0;
                     if (k < 1 || k > vertices.Count) throw Bad($"index {o} is outside the {vertices.Count} points");
                     indices.Add(k - 1);
                 }

@@ -29,16 +29,19 @@ namespace BelbeVan.Tests
             c.Params.Output[0].VolatileData.get_Branch(new GH_Path(branch))?.Cast<GH_String>().Select(s => s.Value).ToArray() ?? new string[0];
 
         private static Xbake Bake(object geometry, object delete = null, bool group = false, bool bake = true,
-            bool block = false, string blockName = "", object basePoint = null, bool replace = false) =>
-            Solve(new Xbake(), geometry, delete, group, "Parts", Color.Red, bake, block, blockName, basePoint, replace, "Bakes", "P1");
+            bool block = false, string blockName = "", object basePoint = null, bool replace = false, string groupName = "Bakes") =>
+            Solve(new Xbake(), geometry, delete, group, "Parts", Color.Red, bake, block, blockName, basePoint, replace, groupName, "P1");
 
         [Fact]
         public void XbakeBakesIntoALayerAndGroup()
         {
             var doc = NewDocument();
-            var c = Bake(Items(new LineCurve(new Line(0, 0, 0, 1, 0, 0)), new Point3d(1, 2, 3), new Circle(Plane.WorldXY, 2)), group: true);
-            Assert.Equal(new[] { "Baked 3 đối tượng." }, Info(c, 1));
-            Assert.Equal(new[] { "Grouped (Bakes), 3 obj." }, Info(c, 2));
+            var box = new Box(Plane.WorldXY, new Interval(0, 1), new Interval(0, 1), new Interval(0, 1));
+            var c = Bake(Items(new LineCurve(new Line(0, 0, 0, 1, 0, 0)), new Point3d(1, 2, 3), new Circle(Plane.WorldXY, 2), box, new TextEntity()), group: true);
+            Assert.Equal(new[] { "Baked 5 đối tượng." }, Info(c, 1));
+            Assert.Equal(new[] { "Grouped (Bakes), 5 obj." }, Info(c, 2));
+            Assert.Equal(new[] { typeof(LineCurve), typeof(Rhino.Geometry.Point), typeof(ArcCurve), typeof(Brep), typeof(TextEntity) },
+                doc.Objects.Select(o => o.Geometry.GetType()));
             var ids = Info(c, 3).Select(Guid.Parse).ToList();
             Assert.Equal(doc.Objects.Select(o => o.Id), ids);
             var layer = doc.Layers[doc.Layers.FindByFullPath("Parts", -1)];
@@ -46,8 +49,9 @@ namespace BelbeVan.Tests
             Assert.All(doc.Objects, o => Assert.Equal((layer.Index, "P1"), (o.Attributes.LayerIndex, o.Attributes.Name)));
             Assert.Equal(ids, doc.Groups.GroupMembers(0).Select(o => o.Id));
 
-            Bake(Items(new Point3d(0, 0, 0)), group: true);
+            Bake(Items(new Point3d(0, 0, 0)), group: true, groupName: "BAKES");
             Assert.Equal(1, doc.Groups.Count);
+            Assert.Equal(6, doc.Groups.GroupMembers(0).Length);
         }
 
         [Fact]

@@ -74,7 +74,6 @@ namespace Grasshopper.Kernel
         public abstract Guid ComponentGuid { get; }
         public virtual GH_Exposure Exposure => GH_Exposure.primary;
         protected virtual Bitmap Icon => null;
-        public Bitmap Icon_24x24 => Icon;
 
         public GH_ComponentAttributes Attributes
         {

@@ -66,8 +66,6 @@ namespace Rhino.DocObjects
         public string Name { get; }
         public int Index { get; }
         public Guid Id { get; } = Guid.NewGuid();
-        public bool IsDeleted { get; internal set; }
-        public RhinoObject[] GetObjects() => objects.ToArray();
 
         internal void SetGeometry(IEnumerable<GeometryBase> geometry, IEnumerable<ObjectAttributes> attributes, Transform xform)
         {

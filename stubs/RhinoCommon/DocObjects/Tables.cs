@@ -43,7 +43,6 @@ namespace Rhino.DocObjects.Tables
         public RhinoObject FindId(Guid id) => objects.Find(o => o.Id == id);
         public bool Delete(Guid objectId, bool quiet) => objects.RemoveAll(o => o.Id == objectId) > 0;
         public int Delete(IEnumerable<Guid> objectIds, bool quiet) => objectIds.Count(id => Delete(id, quiet));
-        internal void Delete(Predicate<RhinoObject> match) => objects.RemoveAll(match);
         public int Select(IEnumerable<Guid> objectIds) => objectIds.Count(id => FindId(id)?.Select(true) == 1);
 
         public int UnselectAll()
@@ -107,7 +106,7 @@ namespace Rhino.DocObjects.Tables
         public RhinoObject[] GroupMembers(int groupIndex) => objects.Where(o => o.GroupIndices.Contains(groupIndex)).ToArray();
     }
 
-    /// <summary>Block definitions. A deleted one stays in the table, marked IsDeleted, and is no longer found by name.</summary>
+    /// <summary>Block definitions, found by name without case.</summary>
     public class InstanceDefinitionTable
     {
         readonly ObjectTable objects;
@@ -115,10 +114,10 @@ namespace Rhino.DocObjects.Tables
         internal InstanceDefinitionTable(ObjectTable objects) { this.objects = objects; objects.Definitions = this; }
         public int Count => definitions.Count;
         public InstanceDefinition this[int index] => definitions[index];
-        internal InstanceDefinition Get(int index) => index >= 0 && index < definitions.Count && !definitions[index].IsDeleted ? definitions[index] : null;
+        internal InstanceDefinition Get(int index) => index >= 0 && index < definitions.Count ? definitions[index] : null;
 
         public InstanceDefinition Find(string instanceDefinitionName) =>
-            definitions.Find(d => !d.IsDeleted && string.Equals(d.Name, instanceDefinitionName, StringComparison.OrdinalIgnoreCase));
+            definitions.Find(d => string.Equals(d.Name, instanceDefinitionName, StringComparison.OrdinalIgnoreCase));
 
         /// <summary>Index of the new definition, its geometry moved so the base point is the origin; -1 when the name is empty or used.</summary>
         public int Add(string name, string description, Point3d basePoint, IEnumerable<GeometryBase> geometry, IEnumerable<ObjectAttributes> attributes)
@@ -136,17 +135,6 @@ namespace Rhino.DocObjects.Tables
             var d = Get(idefIndex);
             if (d == null || newGeometry == null) return false;
             d.SetGeometry(newGeometry, newAttributes, Transform.Identity);
-            return true;
-        }
-
-        /// <summary>Fails while instances exist, unless deleteReferences also deletes them.</summary>
-        public bool Delete(int idefIndex, bool deleteReferences, bool quiet)
-        {
-            var d = Get(idefIndex);
-            bool used(RhinoObject o) => o is InstanceObject i && i.InstanceDefinition == d;
-            if (d == null || (!deleteReferences && objects.Any(used))) return false;
-            objects.Delete(used);
-            d.IsDeleted = true;
             return true;
         }
     }

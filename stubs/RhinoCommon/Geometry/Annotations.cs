@@ -25,7 +25,6 @@ namespace Rhino.Geometry
 
     public class TextEntity : GeometryBase
     {
-        public string PlainText { get; set; } = "";
         public Plane Plane { get; set; } = Plane.WorldXY;
         public override GeometryBase Duplicate() => (TextEntity)MemberwiseClone();
         public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Plane.Origin, Plane.Origin);

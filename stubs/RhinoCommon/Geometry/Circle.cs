@@ -73,7 +73,6 @@ namespace Rhino.Geometry
         public double Angle => AngleDomain.Length;
         public double Length => Radius * Angle;
         public Point3d StartPoint => PointAt(AngleDomain.T0);
-        public Point3d MidPoint => PointAt(AngleDomain.Mid);
         public Point3d EndPoint => PointAt(AngleDomain.T1);
         public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
         public Vector3d TangentAt(double t) => Plane.XAxis * -Math.Sin(t) + Plane.YAxis * Math.Cos(t);
