@@ -92,7 +92,7 @@ namespace BelbeVan.Tests
             var tree = c.Params.Output[0].VolatileData;
             Assert.Equal(2, tree.PathCount);
             Assert.Equal(2, tree.get_Branch(new GH_Path(0)).Count);
-            Assert.Equal(1, tree.get_Branch(new GH_Path(1)).Count);
+            Assert.Single(tree.get_Branch(new GH_Path(1)));
         }
 
         [Fact]
