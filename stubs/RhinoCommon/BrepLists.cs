@@ -3,55 +3,24 @@ using System.Collections;
 using System.Collections.Generic;
 namespace Rhino.Geometry
 {
-    public class BrepFaceList : IEnumerable<BrepFace>
+    public class BrepFaceList : BrepList<BrepFace>
     {
-        internal readonly List<BrepFace> L = new List<BrepFace>();
         internal Brep Owner;
-        public int Count => L.Count;
-        public BrepFace this[int index] => L[index];
-        public IEnumerator<BrepFace> GetEnumerator() => L.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => L.GetEnumerator();
         /// <summary>Planar polygon faces have no kinks: nothing to split.</summary>
         public bool SplitKinkyFaces() => true;
     }
-    public class BrepEdgeList : IEnumerable<BrepEdge>
+    /// <summary>A read-only list of one kind of a Brep's parts.</summary>
+    public class BrepList<T> : IEnumerable<T>
     {
-        internal readonly List<BrepEdge> L = new List<BrepEdge>();
+        internal readonly List<T> L = new List<T>();
         public int Count => L.Count;
-        public BrepEdge this[int index] => L[index];
-        public IEnumerator<BrepEdge> GetEnumerator() => L.GetEnumerator();
+        public T this[int index] => L[index];
+        public IEnumerator<T> GetEnumerator() => L.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => L.GetEnumerator();
     }
-    public class BrepVertexList : IEnumerable<BrepVertex>
-    {
-        internal readonly List<BrepVertex> L = new List<BrepVertex>();
-        public int Count => L.Count;
-        public BrepVertex this[int index] => L[index];
-        public IEnumerator<BrepVertex> GetEnumerator() => L.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => L.GetEnumerator();
-    }
-    public class BrepLoopList : IEnumerable<BrepLoop>
-    {
-        internal readonly List<BrepLoop> L = new List<BrepLoop>();
-        public int Count => L.Count;
-        public BrepLoop this[int index] => L[index];
-        public IEnumerator<BrepLoop> GetEnumerator() => L.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => L.GetEnumerator();
-    }
-    public class BrepTrimList : IEnumerable<BrepTrim>
-    {
-        internal readonly List<BrepTrim> L = new List<BrepTrim>();
-        public int Count => L.Count;
-        public BrepTrim this[int index] => L[index];
-        public IEnumerator<BrepTrim> GetEnumerator() => L.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => L.GetEnumerator();
-    }
-    public class BrepSurfaceList : IEnumerable<Surface>
-    {
-        internal readonly List<Surface> L = new List<Surface>();
-        public int Count => L.Count;
-        public Surface this[int index] => L[index];
-        public IEnumerator<Surface> GetEnumerator() => L.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => L.GetEnumerator();
-    }
+    public class BrepEdgeList : BrepList<BrepEdge> { }
+    public class BrepVertexList : BrepList<BrepVertex> { }
+    public class BrepLoopList : BrepList<BrepLoop> { }
+    public class BrepTrimList : BrepList<BrepTrim> { }
+    public class BrepSurfaceList : BrepList<Surface> { }
 }
