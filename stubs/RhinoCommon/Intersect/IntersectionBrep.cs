@@ -71,28 +71,10 @@ namespace Rhino.Geometry.Intersect
                 if (!uniq.Any(u => (u.a.DistanceTo(s.a) <= tol && u.b.DistanceTo(s.b) <= tol) || (u.a.DistanceTo(s.b) <= tol && u.b.DistanceTo(s.a) <= tol)))
                     uniq.Add(s);
             var res = new List<Curve>();
-            var used = new bool[uniq.Count];
-            for (int s = 0; s < uniq.Count; s++)
+            foreach (var joined in Curve.JoinCurves(uniq.Select(u => new LineCurve(u.a, u.b)), tol))
             {
-                if (used[s]) continue;
-                used[s] = true;
-                var pts = new LinkedList<Point3d>(new[] { uniq[s].a, uniq[s].b });
-                for (bool grew = true; grew;)
-                {
-                    grew = false;
-                    for (int i = 0; i < uniq.Count; i++)
-                    {
-                        if (used[i]) continue;
-                        var (a, b) = uniq[i];
-                        if (pts.Last.Value.DistanceTo(a) <= tol) pts.AddLast(b);
-                        else if (pts.Last.Value.DistanceTo(b) <= tol) pts.AddLast(a);
-                        else if (pts.First.Value.DistanceTo(b) <= tol) pts.AddFirst(a);
-                        else if (pts.First.Value.DistanceTo(a) <= tol) pts.AddFirst(b);
-                        else continue;
-                        used[i] = grew = true;
-                    }
-                }
-                bool closed = pts.Count > 3 && pts.First.Value.DistanceTo(pts.Last.Value) <= tol;
+                var pts = joined.DuplicateSegments().Select(c => c.PointAtStart).Append(joined.PointAtEnd).ToList();
+                bool closed = pts.Count > 3 && pts[0].DistanceTo(pts[^1]) <= tol;
                 var clean = new List<Point3d>();
                 foreach (var p in pts) if (clean.Count == 0 || clean[clean.Count - 1].DistanceTo(p) > tol * 0.01) clean.Add(p);
                 for (int i = 1; i + 1 < clean.Count;)
