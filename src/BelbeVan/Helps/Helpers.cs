@@ -135,7 +135,7 @@ namespace BelbeVan.Helps
         /// </summary>
         public static double ChooseNearest(List<double> sorted, double desired, double maxByPitch)
         {
-            double best = sorted.OrderBy(d => Math.Abs(d - desired)).First();
+            double best = sorted.MinBy(d => Math.Abs(d - desired));
             return Math.Min(best, maxByPitch);
         }
     }
