@@ -115,9 +115,9 @@ namespace BelbeVan.GH
                     u = -u;
             }
 
-            // X axis is the bisector and Y axis is the normal, so the plane's own normal lies in
-            // the tangents' plane and it cuts the angle.
-            var plane = new Plane(X, u, n);
+            // X axis is the bisector and Z axis is the normal (t1 × t2), so both tangents lie in
+            // the plane.
+            var plane = new Plane(X, u, Vector3d.CrossProduct(n, u));
             if (!plane.IsValid)
             {
                 var msg5 = "Plane tạo ra không hợp lệ.";

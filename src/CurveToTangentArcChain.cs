@@ -52,10 +52,10 @@ namespace BelbeVan.GH
             if (theta < RhinoMath.ToRadians(0.1)) return 1e9;
             double chord = P0.DistanceTo(P1);
             if (chord < tol) return double.PositiveInfinity;
-            double denom = Math.Sin(theta * 0.5);
+            double denom = Math.Sin(theta);
             if (Math.Abs(denom) < 1e-12) return double.PositiveInfinity;
-            // A chord c subtending tangent angle theta gives R = c / (2 sin(theta/2)); e.g. chord
-            // 2 at 90 degrees gives 2 / (2*0.7071) ≈ 1.414.
+            // A chord c at angle theta to the start tangent gives R = c / (2 sin(theta)); e.g. chord
+            // 2 at 90 degrees gives 2 / (2*1) = 1.
             return chord / (2.0 * denom);
         }
 

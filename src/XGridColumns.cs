@@ -91,7 +91,6 @@ namespace BelbeVan.GH
             // Loại bỏ giá trị <= 0 hoặc quá nhỏ khi tính heights
             const double tol0 = 2.3283064365386963E-10;
             // Heights at or below tol0 are dropped, so zero or negative entries never add a row.
-            // Order is kept because rows are accumulated in list order.
             heights = heights.Where(h => h > tol0).ToList();
             if (heights.Count == 0)
             {
@@ -129,16 +128,16 @@ namespace BelbeVan.GH
             double maxVertX = verticalXs.Max();
 
             // ================== 2. TẠO BỘ CỘT NGANG TRÊN ==================
-            // Cộng dồn Heights theo -Y; sau mỗi hàng thêm 1 hàng dịch xuống JH
+            // Mỗi hàng tại Y = -Heights[i]; sau mỗi hàng thêm 1 hàng dịch xuống JH
             List<double> rowYs = new List<double>();
             double accY = 0.0;
             rowYs.Add(accY);
-            // Each height is subtracted from the running Y, so the values act as successive
-            // spacings. When jh is non-zero, an extra row follows jh lower. For example, heights
-            // 3000 and 6200 with jh 50 give Y = 0, -3000, -3050, -9250, -9300.
+            // Each height is an absolute level below Y=0. When jh is non-zero, an extra row follows
+            // jh lower. For example, heights 3000 and 6200 with jh 50 give Y = 0, -3000, -3050,
+            // -6200, -6250.
             for (int i = 0; i < heights.Count; i++)
             {
-                accY -= heights[i];
+                accY = -heights[i];
                 rowYs.Add(accY);
                 if (Math.Abs(jh) > tol0)
                 {
@@ -152,7 +151,7 @@ namespace BelbeVan.GH
 
             double minOffset = heights.Min();
             // The verticals run past the lowest row by the smaller of the least height and |jh|.
-            // With heights 3000 and 6200 and jh 50, deltaV is 50 and the verticals end at -9350.
+            // With heights 3000 and 6200 and jh 50, deltaV is 50 and the verticals end at -6300.
             double deltaV = Math.Abs(jh) > tol0 ? Math.Min(minOffset, Math.Abs(jh)) : minOffset;
             double verticalTopY = 0.0;                       // đỉnh các cột đứng (Y=0)
             // Because the verticals extend past the lowest row, even the bottom row crosses every
@@ -391,12 +390,12 @@ namespace BelbeVan.GH
                 foreach (int targetIdx in offsetTargetIndices)
                 {
                     double xPos = verticalXs[targetIdx];
-                    // The shift follows the sign of X. A positive offsetLines therefore moves the
-                    // left line further left and the right line further right.
+                    // The shift goes against the sign of X, so a positive offsetLines moves both
+                    // lines toward the centre X=0.
                     double signX = Math.Sign(xPos);
                     if (signX == 0) continue;   // Không thể offset nếu nằm ngay tại tâm
                     
-                    double shiftX = signX * offsetLines;
+                    double shiftX = -signX * offsetLines;
 
                     Curve srcCurve = verticalCurves[targetIdx];
                     // The offset lines copy the vertical's full span, including the deltaV

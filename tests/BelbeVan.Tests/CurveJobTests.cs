@@ -4,6 +4,7 @@ using System.Linq;
 using BelbeVan.GH;
 using BelbeVan.GH.Wood;
 using Grasshopper;
+using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Rhino.Geometry;
 using Xunit;
@@ -52,6 +53,12 @@ namespace BelbeVan.Tests
             var xs = Out<Curve>(c, 0).Select(v => v.PointAtStart.X).ToArray();
             Assert.Equal(new[] { -1500.0, -1000.0, 0.0, 1000.0, 1500.0 }, xs);
             Assert.Equal(Out<Curve>(c, 1).Count, c.Params.Output[2].VolatileData.PathCount);
+
+            var offset = Solve(new XGridColumns(), new[] { 1000.0, 500.0 }, new[] { 3000.0 }, 0.0, null, null, 100.0);
+            Assert.Equal(new[] { -900.0, 900.0 }, Out<Curve>(offset, 5).Select(v => v.PointAtStart.X));
+
+            var levels = Solve(new XGridColumns(), new[] { 1000.0 }, new[] { 3000.0, 6200.0, 9000.0 }, 50.0);
+            Assert.Equal(new[] { 0.0, -3000.0, -3050.0, -6200.0, -6250.0, -9000.0 }, Out<Curve>(levels, 1).Select(h => h.PointAtStart.Y));
         }
 
         [Fact]
@@ -92,10 +99,11 @@ namespace BelbeVan.Tests
         [Fact]
         public void BisectorPlaneHalvesTheAngle()
         {
-            var c = Solve(new BisectorPlaneByTwoCurves(), new LineCurve(new Line(-5, 0, 0, 5, 0, 0)), new LineCurve(new Line(0, -5, 0, 0, 5, 0)));
+            var c = Solve(new BisectorPlaneByTwoCurves(), new LineCurve(new Line(0, 0, 0, 10, 0, 0)), new LineCurve(new Line(5, -5, 0, 5, 5, 0)));
             var plane = Out<Plane>(c, 0).Single();
-            Near(Point3d.Origin, plane.Origin);
+            Near(new Point3d(5, 0, 0), plane.Origin);
             Assert.True((plane.XAxis - new Vector3d(1, 1, 0) / Math.Sqrt(2)).Length < 1e-6);
+            Assert.True((plane.ZAxis - Vector3d.ZAxis).Length < 1e-6, $"Z axis {plane.ZAxis}");
             Assert.Equal(90.0, Out<double>(c, 6).Single(), 6);
         }
 
@@ -119,6 +127,15 @@ namespace BelbeVan.Tests
             Assert.Equal(3, Out(c, 2).Count);
             Assert.All(Out<double>(c, 3), r => Assert.Equal(10.0, r, 6));
             Near(curve.PointAtEnd, Out<Curve>(c, 1).Single().PointAtEnd);
+
+            var bend = new PolyCurve();
+            bend.Append(new ArcCurve(new Arc(new Circle(Plane.WorldXY, 10), new Interval(0, Math.PI / 3))));
+            var centre = new Plane(new Point3d(3, 3 * Math.Sqrt(3), 0), Vector3d.XAxis, Vector3d.YAxis);
+            bend.Append(new ArcCurve(new Arc(new Circle(centre, 4), new Interval(Math.PI / 3, 2 * Math.PI / 3))));
+            var one = Solve(new CurveToTangentArcChain(), bend, 1, 9.0, 100.0);
+            Assert.Equal(10.0, Out<double>(one, 3).Single(), 3);
+            Assert.True(new Point3d(7.431, 6.691, 0).DistanceTo(Out<Curve>(one, 0).Single().PointAtEnd) < 0.01);
+            Assert.Empty(one.RuntimeMessages(GH_RuntimeMessageLevel.Remark));
         }
 
         [Fact]
