@@ -150,9 +150,9 @@ namespace BelbeVan.GH
         {
             base.Render(canvas, graphics, channel);
 
-            // The picture is drawn during the Wires channel only, so it is painted once per
-            // redraw.
-            if (channel != GH_CanvasChannel.Wires) return;
+            // The picture is drawn on the Objects channel only, after base.Render has painted the
+            // box there, so it shows on top of the box once per redraw.
+            if (channel != GH_CanvasChannel.Objects) return;
 
             var comp = (XImageViewer)Owner;
             var bmp = (Bitmap)typeof(XImageViewer)

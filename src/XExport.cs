@@ -232,10 +232,9 @@ namespace BelbeVan.GH
                 }
                 catch (Exception ex)
                 {
-                    // A failed conversion is reported but not counted in skipped, so the skipped
-                    // total can be lower than the number of items left out.
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning,
                         "Không chuyển đổi được đối tượng: " + ex.Message);
+                    skipped++;
                 }
             }
 

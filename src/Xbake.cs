@@ -102,8 +102,7 @@ namespace BelbeVan.GH
             if (groupName == null)
                 groupName = "XtoolBake";
 
-            // Nothing is written to the document unless Bake is true; the message only
-            // distinguishes the case where Del is also empty.
+            // With Bake false and Del empty there is nothing to write to the document.
             if (!bake && delList.Count == 0)
             {
                 dbg.Append(new GH_String("Không có hành động (bake=false, delete trống)."), new GH_Path(0));
@@ -112,7 +111,7 @@ namespace BelbeVan.GH
             }
 
             // DELETE
-            if (bake)
+            if (delList.Count > 0)
             {
                 int deleted = 0, failed = 0;
                 foreach (var gooDel in delList)

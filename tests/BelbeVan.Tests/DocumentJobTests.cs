@@ -63,6 +63,10 @@ namespace BelbeVan.Tests
             var c = Bake(Items(new Point3d(0, 0, 0)), new object[] { kept, referenced, Guid.NewGuid(), "not a guid" });
             Assert.Equal(new[] { "Đã xóa: OK=2, Fail=2" }, Info(c, 0));
             Assert.Single(doc.Objects);
+
+            var d = Bake(Items(new Point3d(0, 0, 0)), new object[] { doc.Objects.Single().Id }, bake: false);
+            Assert.Equal(new[] { "Đã xóa: OK=1, Fail=0" }, Info(d, 0));
+            Assert.Empty(doc.Objects);
         }
 
         [Fact]
