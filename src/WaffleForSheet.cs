@@ -111,7 +111,7 @@ namespace BelbeVan.GH
                             Vector3d dir1 = Vector3d.CrossProduct(normalU, dir2);
                             dir1.Unitize();
 
-                            // 4. Vector vuông góc với cả hai (dùng cho chiều rộng của box)
+                            // 4. Vector vuông góc với cả hai (dọc đường giao, dùng cho chiều dài của box)
                             dir2 = Vector3d.CrossProduct(dir1, normalU);
                             dir2.Unitize();
 
@@ -164,7 +164,7 @@ namespace BelbeVan.GH
                             }
 
                             // Frame cho U
-                            Plane planeU = new Plane(mid, dir1, dir2);
+                            Plane planeU = new Plane(mid, dir2, dir1);
                             Plane planeUU = new Plane(planeU);
                             // Turning the U frame 90° about the crossing gives a reference plane
                             // to measure across for slot width.

@@ -55,8 +55,7 @@ namespace BelbeVan.GH
             if (!DA.GetData(6, ref count)) return;
 
             if (ribs.Count == 0 || panels.Count == 0) return;
-            // Any count below 1 is treated as 1. Even then, DivideByCount places points at both
-            // ends, so at least two joints are made per curve.
+            // Any count below 1 is treated as 1, which places one joint at the curve's middle.
             if (count < 1) count = 1;
 
             // 1. Lists to store all tenons/mortises for each object
@@ -112,9 +111,9 @@ namespace BelbeVan.GH
 
                             if (editCrv == null) continue;
 
-                            // Passing true includes both ends, so count divisions give count+1
-                            // points. For example, C=3 places 4 joints along the trimmed curve.
-                            double[] t_vals = editCrv.DivideByCount(count, true);
+                            // count-1 divisions with both ends give count points; C=1 takes the
+                            // middle of 2 divisions. So C=3 places joints at both ends and the middle.
+                            double[] t_vals = count == 1 ? editCrv.DivideByCount(2, true)?[1..2] : editCrv.DivideByCount(count - 1, true);
                             if (t_vals == null) continue;
                             foreach (double t in t_vals)
                             {

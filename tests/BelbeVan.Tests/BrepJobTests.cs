@@ -133,14 +133,19 @@ namespace BelbeVan.Tests
         [Fact]
         public void WaffleForSheetCutsBoxSlots()
         {
-            var (u, v) = CrossingSheets();
-            var c = Solve(new WaffleforSheet(), new[] { u }, new[] { v }, 1.0, 0.2);
-            var slabU = Out<Brep>(c, 0).Single();
-            var slabV = Out<Brep>(c, 1).Single();
-            Box(slabV.GetBoundingBox(true), -0.5, 0.5, -10, 10, 0, 10);
-            Assert.NotEqual(slabU.IsPointInside(new Point3d(3, 0, 5), 0.001, true), slabU.IsPointInside(new Point3d(-3, 0, 5), 0.001, true));
-            Assert.NotEqual(slabV.IsPointInside(new Point3d(0, 0, 2), 0.001, true), slabV.IsPointInside(new Point3d(0, 0, 8), 0.001, true));
-            Assert.Equal(2, Arrows(c).Count);
+            var u = new[] { 2.0, 6.0 }.Select(y => Sheet(new Plane(new Point3d(0, y, 0), Vector3d.XAxis, Vector3d.ZAxis), 0, 10, 0, 4)).ToList();
+            var v = new[] { 2.0, 8.0 }.Select(x => Sheet(new Plane(new Point3d(x, 0, 0), Vector3d.YAxis, Vector3d.ZAxis), 0, 8, 0, 4)).ToList();
+            foreach (bool flip in new[] { false, true })
+            {
+                var c = Solve(new WaffleforSheet(), u, v, 0.5, 0.1, flip, 1.0, new Line(0, 0, 0, 0, 0, 1));
+                var slabU = Out<Brep>(c, 0)[0];
+                var slabV = Out<Brep>(c, 1)[0];
+                Assert.Equal(new[] { 18.6, 14.6 }, new[] { slabU, slabV }.Select(s => Math.Round(VolumeMassProperties.Compute(s).Volume, 6)));
+                // At the crossing x=2, y=2 the U slab keeps one half and the V slab the other.
+                var halves = new[] { new Point3d(2, 2, 1), new Point3d(2, 2, 3) };
+                Assert.Equal(new[] { (!flip, flip), (flip, !flip) }, halves.Select(p => (slabU.IsPointInside(p, 0.001, true), slabV.IsPointInside(p, 0.001, true))));
+                Assert.Equal(8, Arrows(c).Count);
+            }
         }
 
         [Fact]

@@ -44,13 +44,13 @@ namespace BelbeVan.Tests
         private static Brep Block(double x, double y, double z) =>
             new Box(Plane.WorldXY, new Interval(0, x), new Interval(0, y), new Interval(0, z)).ToBrep();
 
-        /// <summary>A vertical rib (x=0, y 0..ribLength, z −20..20) on a horizontal panel (z=0, x −50..50, y 0..100); S=10, L=20, G=0.2, H=5, C=3.</summary>
-        private static (XGrooveCurved, Brep) Groove(double ribLength)
+        /// <summary>A vertical rib (x=0, y 0..ribLength, z −20..20) on a horizontal panel (z=0, x −50..50, y 0..100); S=20, L=10, G=0.2, H=5.</summary>
+        private static (XGrooveCurved, Brep) Groove(double ribLength, int count = 3)
         {
             NewDocument();
             var rib = new PlaneSurface(new Plane(Point3d.Origin, Vector3d.YAxis, Vector3d.ZAxis), new Interval(0, ribLength), new Interval(-20, 20)).ToBrep();
             var panel = new PlaneSurface(Plane.WorldXY, new Interval(-50, 50), new Interval(0, 100)).ToBrep();
-            return (Solve(new XGrooveCurved(), new[] { rib }, new[] { panel }, 10.0, 20.0, 0.2, 5.0, 3), panel);
+            return (Solve(new XGrooveCurved(), new[] { rib }, new[] { panel }, 20.0, 10.0, 0.2, 5.0, count), panel);
         }
 
         [Fact]
@@ -93,21 +93,34 @@ namespace BelbeVan.Tests
             Assert.Equal(2, tree.PathCount);
             Assert.Equal(2, tree.get_Branch(new GH_Path(0)).Count);
             Assert.Single(tree.get_Branch(new GH_Path(1)));
+
+            // Scale Invariant: the scaled and the turned copies join their originals.
+            var big = Block(8, 4, 2);
+            big.Transform(Transform.Translation(new Vector3d(30, -5, 2)) * Transform.Rotation(1.0, new Vector3d(1, 2, 3), Point3d.Origin));
+            var shapes = new List<object> { Block(4, 2, 1), Block(8, 4, 2), big, Block(1, 1, 1), Block(2, 2, 2) };
+            var si = Solve(new ShapeClassifierComponent(), shapes, true);
+            var groups = si.Params.Output[0].VolatileData;
+            var members = groups.Paths.Select(p => groups.get_Branch(p).Cast<Grasshopper.Kernel.Types.IGH_Goo>().Select(g => shapes.IndexOf(g.ScriptVariable())));
+            Assert.Equal(new[] { new[] { 0, 1, 2 }, new[] { 3, 4 } }, members);
         }
 
         [Fact]
         public void XGrooveCurvedAddsTenonsAndMortises()
         {
-            var (c, _) = Groove(100);
-            Assert.Equal(100.0, Out<Curve>(c, 2).Single().GetLength(), 6);
-            var newPanel = Out<Brep>(c, 1).Single();
-            // The end mortises run 0.1 past the panel's edges (y 0 and 100), so they are notches of 10.2 × 20.1.
-            Assert.Equal(10000 - 2 * 10.2 * 20.2 - 2 * 10.2 * 20.1, newPanel.GetArea(), 6);
-            var joints = new[] { 10.0, 36.6666667, 63.3333333, 90.0 };
-            Assert.All(joints, y => Assert.True(newPanel.ClosestPoint(new Point3d(0, y, 0)).DistanceTo(new Point3d(0, y, 0)) > 5));
-            var newRib = Out<Brep>(c, 0).Single();
-            Assert.All(joints, y => Assert.True(newRib.ClosestPoint(new Point3d(5, y, 22)).DistanceTo(new Point3d(5, y, 22)) < 1e-6));
-            Assert.True(newRib.ClosestPoint(new Point3d(5, 23.3, 22)).DistanceTo(new Point3d(5, 23.3, 22)) > 1);
+            // C joints centred on the trimmed curve (y 20..80), both ends included; C below 1 counts as 1.
+            foreach (var (count, joints) in new[] { (3, new[] { 20.0, 50, 80 }), (2, new[] { 20.0, 80 }), (1, new[] { 50.0 }), (0, new[] { 50.0 }) })
+            {
+                var (c, _) = Groove(100, count);
+                Assert.Equal(100.0, Out<Curve>(c, 2).Single().GetLength(), 6);
+                var newPanel = Out<Brep>(c, 1).Single();
+                Assert.Equal(10000 - joints.Length * 10.2 * 10.2, newPanel.GetArea(), 6);
+                var newRib = Out<Brep>(c, 0).Single();
+                foreach (var y in new[] { 20.0, 35, 50, 65, 80 })
+                {
+                    Assert.Equal(joints.Contains(y), newPanel.ClosestPoint(new Point3d(0, y, 0)).DistanceTo(new Point3d(0, y, 0)) > 5);
+                    Assert.Equal(joints.Contains(y), newRib.ClosestPoint(new Point3d(5, y, 22)).DistanceTo(new Point3d(5, y, 22)) < 1e-6);
+                }
+            }
         }
 
         [Fact]
