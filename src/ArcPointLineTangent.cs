@@ -103,7 +103,8 @@ namespace BelbeVan.GH
                 }
 
                 perp.Unitize();
-                var xAxis = lineDir;
+                // X points along the line toward A's side, so the arc leaves P heading toward A.
+                var xAxis = along < 0 ? -lineDir : lineDir;
                 var yAxis = perp;
 
                 // tâm nằm trên pháp tuyến tại P: |center - P| = |center - A|
@@ -131,8 +132,9 @@ namespace BelbeVan.GH
                     continue;
                 }
 
-                // The arc runs from P's parameter to A's. A zero-length interval was rejected
-                // above.
+                // The arc runs counter-clockwise from P's parameter (3π/2) to A's; an A angle below
+                // P's is taken one turn on. A zero-length interval was rejected above.
+                if (p1 < p0) p1 += 2.0 * Math.PI;
                 var arc = new Arc(circle, new Interval(p0, p1));
                 if (!arc.IsValid) { results.Add(null); continue; }
 

@@ -179,9 +179,9 @@ namespace BelbeVan.GH
             double a0 = Math.Atan2(r0 * w, r0 * u); // so với trục X (tangent)
             double a1 = Math.Atan2(r1 * w, r1 * u) - a0;
 
-            // Chuẩn hoá đưa sweep về [-pi, pi]
-            if (Math.Abs(a1) > Math.PI)
-                a1 = (a1 > 0) ? (a1 - 2.0 * Math.PI) : (a1 + 2.0 * Math.PI);
+            // Chuẩn hoá đưa sweep về [0, 2pi): the arc always leaves p0 along the tangent
+            if (a1 < 0)
+                a1 += 2.0 * Math.PI;
 
             var interval = new Interval(a0, a0 + a1);
             arc = new Arc(circle, interval);

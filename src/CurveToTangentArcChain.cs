@@ -93,12 +93,12 @@ namespace BelbeVan.GH
 
             Vector3d v1 = P1 - C;
             double x = v1 * yAxis, y = v1 * xAxis;
+            // The plane's Y axis is the start tangent, so the sweep toward P1 is taken in [0, 2π).
             double sweep = Math.Atan2(y, x);
-            if (sweep > Math.PI) sweep -= 2.0 * Math.PI;
-            else if (sweep < -Math.PI) sweep += 2.0 * Math.PI;
+            if (sweep < 0.0) sweep += 2.0 * Math.PI;
 
             Circle cir = new Circle(pl, radius);
-            // Arc intervals must be increasing, so a negative sweep is stored as (sweep, 0).
+            // Arc intervals must be increasing; the sweep above is never negative.
             Interval interval = sweep >= 0.0 ? new Interval(0.0, sweep) : new Interval(sweep, 0.0);
             return new Arc(cir, interval);
         }

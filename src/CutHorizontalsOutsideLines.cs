@@ -86,6 +86,9 @@ namespace BelbeVan.GH
 
                 // Tìm điểm giao với hai line biên
                 var stops = new List<double>();
+                // The line parameters are normalized, so the model tolerance is divided by each
+                // line's length before it is compared with them.
+                double hTol = tol / h.Length, aTol = tol / lineA.Length, bTol = tol / lineB.Length;
 
                 // The final false means infinite lines are not used, but the parameters still need
                 // the range check below, since the closest-approach result can fall past the
@@ -94,13 +97,13 @@ namespace BelbeVan.GH
                 {
                     // Both parameters must lie in [0,1] within tolerance, so a boundary that only
                     // crosses the horizontal's extension is ignored.
-                    if (aH >= -tol && aH <= 1.0 + tol && aA >= -tol && aA <= 1.0 + tol)
+                    if (aH >= -hTol && aH <= 1.0 + hTol && aA >= -aTol && aA <= 1.0 + aTol)
                         stops.Add(aH);
                 }
 
                 if (Intersection.LineLine(h, lineB, out double bH, out double bB, tol, false))
                 {
-                    if (bH >= -tol && bH <= 1.0 + tol && bB >= -tol && bB <= 1.0 + tol)
+                    if (bH >= -hTol && bH <= 1.0 + hTol && bB >= -bTol && bB <= 1.0 + bTol)
                         stops.Add(bH);
                 }
 
@@ -132,7 +135,7 @@ namespace BelbeVan.GH
                 cutPoints.Add(p2);
 
                 // Phần ngoài trái
-                if (t1 > tol)
+                if (t1 > hTol)
                 {
                     Point3d from = h.From;
                     if (from.DistanceTo(p1) > tol)
@@ -140,7 +143,7 @@ namespace BelbeVan.GH
                 }
 
                 // Phần ngoài phải
-                if (t2 < 1.0 - tol)
+                if (t2 < 1.0 - hTol)
                 {
                     Point3d to = h.To;
                     if (p2.DistanceTo(to) > tol)

@@ -44,6 +44,12 @@ namespace BelbeVan.Tests
             Assert.True(curve.TryGetArc(out Arc arc));
             Assert.Equal(2.5, arc.Radius, 6);
             Assert.True(Vector3d.CrossProduct(curve.TangentAtStart, Vector3d.XAxis).Length < 1e-6);
+
+            // A behind P along the line: the arc leaves P backwards, toward A.
+            var back = Out<Curve>(Solve(new ArcPointLineTangent(), new[] { new Point3d(-3, 4, 0) }, new[] { new Line(0, 0, 0, 10, 0, 0) }), 0).Single();
+            Near(new Point3d(-3, 4, 0), back.PointAtEnd);
+            Assert.True(back.TryGetArc(out Arc b) && Math.Abs(b.Radius - 3.125) < 1e-6);
+            Assert.True((back.TangentAtStart - -Vector3d.XAxis).Length < 1e-6);
         }
 
         [Fact]
@@ -86,6 +92,14 @@ namespace BelbeVan.Tests
             Near(new Point3d(5, 5, 0), a1.EndPoint);
             Near(new Point3d(10, 10, 0), a2.StartPoint);
             Near(new Point3d(5, 5, 0), a2.EndPoint);
+
+            // C behind both starts: each arc still leaves along its tangent and ends at C.
+            var back = Solve(new BiArcBetweenLines(), new[] { new Line(0, 0, 0, 2, 0, 0) }, new[] { new Line(-10, 4, 0, -8, 4, 0) });
+            foreach (var (arc, tangent) in new[] { (Out<Arc>(back, 0).Single(), Vector3d.XAxis), (Out<Arc>(back, 1).Single(), -Vector3d.XAxis) })
+            {
+                Near(new Point3d(-4, 2, 0), arc.EndPoint);
+                Assert.True((arc.TangentAt(arc.AngleDomain.T0) - tangent).Length < 1e-6);
+            }
         }
 
         [Fact]
@@ -136,6 +150,11 @@ namespace BelbeVan.Tests
             Assert.Equal(10.0, Out<double>(one, 3).Single(), 3);
             Assert.True(new Point3d(7.431, 6.691, 0).DistanceTo(Out<Curve>(one, 0).Single().PointAtEnd) < 0.01);
             Assert.Empty(one.RuntimeMessages(GH_RuntimeMessageLevel.Remark));
+
+            // A chord more than 90° off the start tangent: the arc runs on along the tangent to the end.
+            var wide = Solve(new CurveToTangentArcChain(), new ArcCurve(new Arc(new Circle(Plane.WorldXY, 10), new Interval(0, 1.5 * Math.PI))), 1, 1.0, 100.0);
+            Near(new Point3d(0, -10, 0), Out<Curve>(wide, 0).Single().PointAtEnd);
+            Assert.Equal(15 * Math.PI, Out<Curve>(wide, 0).Single().GetLength(), 6);
         }
 
         [Fact]
@@ -160,6 +179,11 @@ namespace BelbeVan.Tests
             var once = Solve(new CutHorizontalsOutsideLines(), h, new Line(2, -1, 0, 2, 1, 0), new Line(20, -1, 0, 20, 1, 0));
             Assert.Equal(h, Out<Line>(once, 0));
             Assert.Empty(Out(once, 1));
+
+            // Tolerance 0.01: a boundary 5 units past the end of a 1000-long line does not cut it.
+            NewDocument();
+            var longH = new[] { new Line(0, 0, 0, 1000, 0, 0) };
+            Assert.Equal(longH, Out<Line>(Solve(new CutHorizontalsOutsideLines(), longH, new Line(200, -1, 0, 200, 1, 0), new Line(1005, -1, 0, 1005, 1, 0)), 0));
         }
 
         [Fact]

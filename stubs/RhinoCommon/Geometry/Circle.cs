@@ -29,11 +29,7 @@ namespace Rhino.Geometry
         public NurbsCurve ToNurbsCurve() => IsValid ? new NurbsCurve(new ArcCurve(this)) : null;
     }
 
-    /// <summary>
-    /// An arc: the part of a circle between two angles of an increasing AngleDomain. Made from a
-    /// circle and a decreasing interval, it runs from the first angle to the second the other way
-    /// round: the plane is turned over (Y and normal reversed) and the angles negated.
-    /// </summary>
+    /// <summary>An arc: the part of a circle between two angles of an AngleDomain, valid only when it increases.</summary>
     public struct Arc : IEquatable<Arc>
     {
         public Plane Plane;
@@ -43,11 +39,6 @@ namespace Rhino.Geometry
         public Arc(Circle circle, Interval angleIntervalRadians)
         {
             Plane = circle.Plane; Radius = circle.Radius; AngleDomain = angleIntervalRadians;
-            if (angleIntervalRadians.T0 > angleIntervalRadians.T1)
-            {
-                Plane.YAxis = -Plane.YAxis; Plane.ZAxis = -Plane.ZAxis;
-                AngleDomain = new Interval(-angleIntervalRadians.T0, -angleIntervalRadians.T1);
-            }
         }
 
         /// <summary>The arc from start through mid to end; unset when the points are collinear.</summary>

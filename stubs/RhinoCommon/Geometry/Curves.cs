@@ -58,7 +58,13 @@ namespace Rhino.Geometry
             int n = Math.Max(2, (int)Math.Ceiling(arc.Angle / (Math.PI / 16)));
             return Enumerable.Range(0, n + 1).Select(i => Nat.ParameterAt((double)i / n)).ToArray();
         }
-        public override bool Reverse() { arc = new Arc(new Circle(arc.Plane, arc.Radius), new Interval(arc.AngleDomain.T1, arc.AngleDomain.T0)); return true; }
+        /// <summary>The same arc run the other way: the plane turned over (Y and normal reversed) and the angles negated.</summary>
+        public override bool Reverse()
+        {
+            var p = arc.Plane; p.YAxis = -p.YAxis; p.ZAxis = -p.ZAxis;
+            arc = new Arc(new Circle(p, arc.Radius), new Interval(-arc.AngleDomain.T1, -arc.AngleDomain.T0));
+            return true;
+        }
         public override bool TryGetArc(out Arc arc, double tolerance) { arc = this.arc; return arc.IsValid; }
         public override bool IsValid => arc.IsValid;
         public override GeometryBase Duplicate() => Keep(new ArcCurve(arc));
