@@ -79,7 +79,7 @@ namespace BelbeVan.GH
 
             Vector3d n = Vector3d.CrossProduct(tA, tB);
             // Parallel or opposite tangents have no defined bisector plane.
-            if (!n.Unitize() || n.IsTiny(tol))
+            if (n.IsTiny(tol) || !n.Unitize())
             {
                 var msg4 = "Hai tiếp tuyến gần như song song/trùng → không xác định được mặt phẳng phân giác.";
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, msg4);

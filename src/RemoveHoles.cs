@@ -342,11 +342,11 @@ namespace BelbeVan.GH
 
                 bool ok = false;
                 // If the tolerance-and-angle overload throws, the single-argument overload is
-                // tried with the angle alone.
+                // tried with the tolerance alone.
                 try { ok = dup.MergeCoplanarFaces(tol, angleTolRad); }   // RhinoCommon overload có angleTolerance
                 catch
                 {
-                    try { ok = dup.MergeCoplanarFaces(angleTolRad); }    // 1 tham số (angle)
+                    try { ok = dup.MergeCoplanarFaces(tol); }    // 1 tham số (tolerance)
                     catch { ok = false; }
                 }
 

@@ -251,9 +251,11 @@ namespace BelbeVan.GH
             doc.Objects.UnselectAll();
             doc.Objects.Select(ids);
             // The two Enter presses accept the export option prompts with their current values.
-            RhinoApp.RunScript($"_-Export \"{path}\" _Enter _Enter", false);
-
-            info.Add($"Đã xuất {ids.Count} đối tượng DXF ra: {path}");
+            // A failed export command is reported instead of the success line.
+            if (RhinoApp.RunScript($"_-Export \"{path}\" _Enter _Enter", false))
+                info.Add($"Đã xuất {ids.Count} đối tượng DXF ra: {path}");
+            else
+                info.Add($"Xuất DXF thất bại: {path}");
             if (skipped > 0)
                 info.Add($"Bỏ qua {skipped} đối tượng do không hỗ trợ hoặc chuyển đổi lỗi.");
 

@@ -130,10 +130,12 @@ namespace BelbeVan.GHComponent
                     .OrderBy(v => v)
                     .ToList();
 
-                // This returns before LockBits, so nothing is locked or disposed yet on this path.
+                // This returns before LockBits, so nothing is locked yet; only a converted copy is
+                // disposed here.
                 if (sortedCapped.Count == 0)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "All diameters in list are invalid or exceed pitch.");
+                    if (!ReferenceEquals(bmp, img)) bmp.Dispose();
                     return;
                 }
             }
