@@ -137,7 +137,9 @@ namespace BelbeVan.GH
             }
 
             // 6. Split Flatten Surface
-            List<Brep> splitPieces = flatSurface.Split(cutters, 0.001).ToList();
+            // A single segment leaves no cutter, and Split with no cutters returns nothing, so the
+            // whole flat surface is then the one piece.
+            List<Brep> splitPieces = cutters.Count > 0 ? flatSurface.Split(cutters, 0.001).ToList() : new List<Brep> { flatSurface };
             // Slivers at or below the area tol are removed before sorting, which can leave fewer
             // pieces than segments; the pairing then relies only on sorted order.
             splitPieces.RemoveAll(b => b.GetArea() <= tol);

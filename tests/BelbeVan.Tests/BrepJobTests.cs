@@ -100,6 +100,11 @@ namespace BelbeVan.Tests
             Assert.Equal(3, Out(c, 2).Count);
             Assert.Equal(2, Out(c, 3).Count);
             Assert.Equal(new[] { 3.0, 7.0, 12.0 }, Out<Curve>(c, 4).Select(s => Math.Round(s.PointAtEnd.X, 6)));
+
+            // A single-segment top curve leaves no cut: the whole outline is the one strip.
+            var one = Solve(new TwistStair(), new LineCurve(new Line(0, 0, 0, 5, 0, 0)), Point3d.Origin, new Curve[] { flat }, Point3d.Origin, 1.0);
+            Assert.Single(Out<Brep>(one, 0));
+            Assert.Equal(new Point3d(5, 0, 12), Out<TextDot>(one, 1).Single().Point);
         }
 
         [Fact]

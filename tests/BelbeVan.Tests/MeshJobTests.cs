@@ -44,6 +44,16 @@ namespace BelbeVan.Tests
         private static Brep Block(double x, double y, double z) =>
             new Box(Plane.WorldXY, new Interval(0, x), new Interval(0, y), new Interval(0, z)).ToBrep();
 
+        /// <summary>A closed tetrahedron with right-angled edges 4, 2, 1 at the origin (no mirror symmetry); −1 reflects it in x.</summary>
+        private static Mesh Corner(double sx)
+        {
+            var m = new Mesh();
+            foreach (var (x, y, z) in new[] { (0, 0, 0), (4, 0, 0), (0, 2, 0), (0, 0, 1) }) m.Vertices.Add(sx * x, y, z);
+            foreach (var (a, b, c) in new[] { (0, 2, 1), (0, 1, 3), (0, 3, 2), (1, 2, 3) })
+                if (sx > 0) m.Faces.AddFace(a, b, c); else m.Faces.AddFace(a, c, b);
+            return m;
+        }
+
         /// <summary>A vertical rib (x=0, y 0..ribLength, z −20..20) on a horizontal panel (z=0, x −50..50, y 0..100); S=20, L=10, G=0.2, H=5.</summary>
         private static (XGrooveCurved, Brep) Groove(double ribLength, int count = 3)
         {
@@ -102,6 +112,13 @@ namespace BelbeVan.Tests
             var groups = si.Params.Output[0].VolatileData;
             var members = groups.Paths.Select(p => groups.get_Branch(p).Cast<Grasshopper.Kernel.Types.IGH_Goo>().Select(g => shapes.IndexOf(g.ScriptVariable())));
             Assert.Equal(new[] { new[] { 0, 1, 2 }, new[] { 3, 4 } }, members);
+
+            // Curve moments (length²) scale by scale², so a curve and its double join too.
+            var lines = new List<object> { new LineCurve(new Line(0, 0, 0, 0.1, 0, 0)), new LineCurve(new Line(0, 1, 0, 0.2, 1, 0)) };
+            Assert.Equal(1, Solve(new ShapeClassifierComponent(), lines, true).Params.Output[0].VolatileData.PathCount);
+
+            // Distinguish Mirror off: a shape without mirror symmetry and its mirror image form one group.
+            Assert.Equal(1, Solve(new ShapeClassifierComponent(), new List<object> { Corner(1), Corner(-1) }).Params.Output[0].VolatileData.PathCount);
         }
 
         [Fact]

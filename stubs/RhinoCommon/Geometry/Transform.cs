@@ -67,6 +67,21 @@ namespace Rhino.Geometry
             return t;
         }
 
+        /// <summary>Reflection through the plane: p' = p − 2((p − O)·n)n, with n the plane's unit normal.</summary>
+        public static Transform Mirror(Plane mirrorPlane)
+        {
+            var n = mirrorPlane.ZAxis;
+            if (!n.Unitize()) return Identity;
+            var t = new Transform(1.0);
+            double d = (mirrorPlane.Origin - Point3d.Origin) * n;
+            for (int i = 0; i < 3; i++)
+            {
+                for (int j = 0; j < 3; j++) t.m[i * 4 + j] -= 2 * n[i] * n[j];
+                t.m[i * 4 + 3] = 2 * d * n[i];
+            }
+            return t;
+        }
+
         public static Transform operator *(Transform a, Transform b)
         {
             var r = new double[16];
