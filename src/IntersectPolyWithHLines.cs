@@ -220,16 +220,21 @@ namespace BelbeVan.GH
                     {
                         tList.Sort();
 
-                        for (int j = 0; j < tList.Count - 1; j++)
+                        // A closed curve also keeps the wrap-around piece from the last to the
+                        // first parameter, across the seam.
+                        int segCount = C.IsClosed ? tList.Count : tList.Count - 1;
+                        for (int j = 0; j < segCount; j++)
                         {
                             double t0 = tList[j];
-                            double t1 = tList[j + 1];
+                            double t1 = tList[(j + 1) % tList.Count];
 
                             // Compares a parameter gap to a length tolerance; near-coincident
                             // parameters are skipped to avoid degenerate trims.
                             if (Math.Abs(t1 - t0) < tol) continue;
 
                             double tm = 0.5 * (t0 + t1);
+                            // The wrap-around piece's midpoint lies half a domain further, across the seam.
+                            if (t1 < t0) { tm += 0.5 * C.Domain.Length; if (tm > C.Domain.T1) tm -= C.Domain.Length; }
                             // Only the midpoint is tested, so a segment that exits and re-enters
                             // the interval is kept or dropped as a whole.
                             Point3d mid = C.PointAt(tm);

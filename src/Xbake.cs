@@ -134,14 +134,18 @@ namespace BelbeVan.GH
                 return;
             }
 
-            // Every baked object shares this one attribute set, so the layer and object name are
-            // the same for all of them.
+            // Every baked object shares this one attribute set, so the layer, object name,
+            // linetype and lineweight are the same for all of them.
             Layer layer = Useful.GetOrCreateLayer(doc, layerName, layerColor);
             var attr = new ObjectAttributes
             {
                 LayerIndex = layer.Index,
                 Name = objectName ?? string.Empty
             };
+            // An unknown linetype name leaves the layer's linetype; lineweight is mm*100.
+            int ltIndex = string.IsNullOrEmpty(linetype) ? -1 : doc.Linetypes.Find(linetype);
+            if (ltIndex >= 0) { attr.LinetypeIndex = ltIndex; attr.LinetypeSource = ObjectLinetypeSource.LinetypeFromObject; }
+            if (lineweight >= 0) { attr.PlotWeight = lineweight / 100.0; attr.PlotWeightSource = ObjectPlotWeightSource.PlotWeightFromObject; }
 
             var createdIds = new List<Guid>();
             // AllData(true) skips null items, so an empty branch contributes nothing.

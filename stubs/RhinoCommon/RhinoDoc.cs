@@ -20,6 +20,7 @@ namespace Rhino
         public UnitSystem ModelUnitSystem { get; set; } = UnitSystem.Millimeters;
         public ObjectTable Objects { get; }
         public LayerTable Layers { get; } = new LayerTable();
+        public LinetypeTable Linetypes { get; } = new LinetypeTable();
         public GroupTable Groups { get; }
         public InstanceDefinitionTable InstanceDefinitions { get; }
         public ViewTable Views { get; } = new ViewTable();

@@ -211,6 +211,12 @@ namespace BelbeVan.Tests
 
             var low = Solve(new IntersectPolyWithHLines(), verticals, new[] { new Line(-1, 1, 0, 11, 1, 0) }, new Curve[] { poly });
             Assert.Equal(new[] { 2.0, 8.0 }, Out<Point3d>(low, 0).Select(p => Math.Round(p.X, 6)).OrderBy(x => x));
+
+            // A closed triangle whose seam (5, 10) lies between the boundaries: the top piece crosses it.
+            var tri = new PolylineCurve(new Polyline { new Point3d(5, 10, 0), new Point3d(10, 0, 0), new Point3d(0, 0, 0), new Point3d(5, 10, 0) });
+            var seam = Out<Curve>(Solve(new IntersectPolyWithHLines(), verticals, new[] { new Line(-1, 5, 0, 11, 5, 0) }, new Curve[] { tri }), 1);
+            Assert.Equal(2, seam.Count);
+            Assert.Contains(seam, k => Math.Abs(k.GetLength() - 2 * Math.Sqrt(31.25)) < 1e-6);
         }
 
         [Fact]

@@ -29,15 +29,15 @@ namespace BelbeVan.Tests
             c.Params.Output[0].VolatileData.get_Branch(new GH_Path(branch))?.Cast<GH_String>().Select(s => s.Value).ToArray() ?? new string[0];
 
         private static Xbake Bake(object geometry, object delete = null, bool group = false, bool bake = true,
-            bool block = false, string blockName = "", object basePoint = null, bool replace = false, string groupName = "Bakes") =>
-            Solve(new Xbake(), geometry, delete, group, "Parts", Color.Red, bake, block, blockName, basePoint, replace, groupName, "P1");
+            bool block = false, string blockName = "", object basePoint = null, bool replace = false, string groupName = "Bakes", string lt = null, object lw = null) =>
+            Solve(new Xbake(), geometry, delete, group, "Parts", Color.Red, bake, block, blockName, basePoint, replace, groupName, "P1", lt, lw);
 
         [Fact]
         public void XbakeBakesIntoALayerAndGroup()
         {
             var doc = NewDocument();
             var box = new Box(Plane.WorldXY, new Interval(0, 1), new Interval(0, 1), new Interval(0, 1));
-            var c = Bake(Items(new LineCurve(new Line(0, 0, 0, 1, 0, 0)), new Point3d(1, 2, 3), new Circle(Plane.WorldXY, 2), box, new TextEntity()), group: true);
+            var c = Bake(Items(new LineCurve(new Line(0, 0, 0, 1, 0, 0)), new Point3d(1, 2, 3), new Circle(Plane.WorldXY, 2), box, new TextEntity()), group: true, lt: "Dashed", lw: 35);
             Assert.Equal(new[] { "Baked 5 đối tượng." }, Info(c, 1));
             Assert.Equal(new[] { "Grouped (Bakes), 5 obj." }, Info(c, 2));
             Assert.Equal(new[] { typeof(LineCurve), typeof(Rhino.Geometry.Point), typeof(ArcCurve), typeof(Brep), typeof(TextEntity) },
@@ -47,6 +47,8 @@ namespace BelbeVan.Tests
             var layer = doc.Layers[doc.Layers.FindByFullPath("Parts", -1)];
             Assert.Equal(Color.Red.ToArgb(), layer.Color.ToArgb());
             Assert.All(doc.Objects, o => Assert.Equal((layer.Index, "P1"), (o.Attributes.LayerIndex, o.Attributes.Name)));
+            Assert.All(doc.Objects, o => Assert.Equal((1, ObjectLinetypeSource.LinetypeFromObject, 0.35, ObjectPlotWeightSource.PlotWeightFromObject),
+                (o.Attributes.LinetypeIndex, o.Attributes.LinetypeSource, o.Attributes.PlotWeight, o.Attributes.PlotWeightSource)));
             Assert.Equal(ids, doc.Groups.GroupMembers(0).Select(o => o.Id));
 
             Bake(Items(new Point3d(0, 0, 0)), group: true, groupName: "BAKES");

@@ -7,10 +7,17 @@ using Rhino.Geometry;
 
 namespace Rhino.DocObjects
 {
+    public enum ObjectLinetypeSource { LinetypeFromLayer, LinetypeFromObject, LinetypeFromParent }
+    public enum ObjectPlotWeightSource { PlotWeightFromLayer, PlotWeightFromObject, PlotWeightFromParent }
+
     public class ObjectAttributes
     {
         public int LayerIndex { get; set; }
         public string Name { get; set; } = "";
+        public int LinetypeIndex { get; set; } = -1;
+        public ObjectLinetypeSource LinetypeSource { get; set; }
+        public double PlotWeight { get; set; }
+        public ObjectPlotWeightSource PlotWeightSource { get; set; }
         public ObjectAttributes Duplicate() => (ObjectAttributes)MemberwiseClone();
     }
 

@@ -75,6 +75,13 @@ namespace Rhino.DocObjects.Tables
         }
     }
 
+    /// <summary>Starts with "Continuous" at index 0 and "Dashed" at 1, found by name without case.</summary>
+    public class LinetypeTable
+    {
+        readonly List<string> names = new List<string> { "Continuous", "Dashed" };
+        public int Find(string name) => names.FindIndex(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase));
+    }
+
     public class GroupTable
     {
         readonly ObjectTable objects;

@@ -84,11 +84,17 @@ namespace Rhino.Geometry
             return r.ToArray();
         }
 
-        /// <summary>The part between two parameters (clamped to the domain), keeping them as its domain.</summary>
+        /// <summary>The part between two parameters (clamped to the domain), keeping them as its domain; on a closed curve t0 > t1 gives the part across the seam.</summary>
         public Curve Trim(double t0, double t1)
         {
             var d = Domain;
             t0 = Math.Max(t0, d.T0); t1 = Math.Min(t1, d.T1);
+            if (t0 > t1 && IsClosed)
+            {
+                var pc = new PolyCurve();
+                pc.Append(Trim(t0, d.T1)); pc.Append(Trim(d.T0, t1));
+                return pc.IsValid ? pc : null;
+            }
             if (!(t1 > t0)) return null;
             var c = TrimNat(ToNat(t0), ToNat(t1));
             if (c == null || !c.IsValid) return null;
