@@ -216,8 +216,9 @@ namespace BelbeVan.GH
                 Vector3d tangEnd = Vector3d.CrossProduct(rStart, rEnd);
 
                 // Tangent at the arc end is the radius rotated 90 degrees in the arc plane,
-                // oriented to the sweep direction so the next arc continues with G1 continuity.
-                if (tangEnd * arc.Plane.Normal >= 0) tangEnd = Vector3d.CrossProduct(arc.Plane.Normal, rEnd);
+                // oriented to the sweep direction so the next arc continues with G1 continuity. The
+                // arc runs from P0 at angle 0 toward positive angles, even past 180 degrees.
+                if (arc.AngleDomain.T0 >= 0.0) tangEnd = Vector3d.CrossProduct(arc.Plane.Normal, rEnd);
                 else tangEnd = Vector3d.CrossProduct(rEnd, arc.Plane.Normal);
 
                 tangEnd.Unitize();

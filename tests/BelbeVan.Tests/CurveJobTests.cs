@@ -155,6 +155,11 @@ namespace BelbeVan.Tests
             var wide = Solve(new CurveToTangentArcChain(), new ArcCurve(new Arc(new Circle(Plane.WorldXY, 10), new Interval(0, 1.5 * Math.PI))), 1, 1.0, 100.0);
             Near(new Point3d(0, -10, 0), Out<Curve>(wide, 0).Single().PointAtEnd);
             Assert.Equal(15 * Math.PI, Out<Curve>(wide, 0).Single().GetLength(), 6);
+            var hook = new PolyCurve();
+            hook.Append(new ArcCurve(new Arc(new Circle(Plane.WorldXY, 10), new Interval(0, 1.5 * Math.PI))));
+            hook.Append(new LineCurve(new Line(0, -10, 0, 40, -10, 0)));
+            var chain = Out<Curve>(Solve(new CurveToTangentArcChain(), hook, 2, 1.0, 1000.0), 0);
+            Assert.True((chain[0].TangentAtEnd - chain[1].TangentAtStart).Length < 1e-6, $"{chain[0].TangentAtEnd} {chain[1].TangentAtStart}");
         }
 
         [Fact]
