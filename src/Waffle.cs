@@ -161,7 +161,7 @@ namespace BelbeVan.GH
             }
 
             // --- Bước 2: Tách và lọc surfU ---
-            List<Brep> uuu = new List<Brep>();
+            List<Brep> slottedU = new List<Brep>();
             foreach (var kvp in mapU)
             {
                 // Split works on a copy so the input Breps handed in by Grasshopper stay
@@ -186,18 +186,18 @@ namespace BelbeVan.GH
                                 break;
                             }
                         }
-                        if (!intersectsCutter) uuu.Add(part);  // giữ lại phần không bị cắt
+                        if (!intersectsCutter) slottedU.Add(part);  // giữ lại phần không bị cắt
                     }
                 }
                 else
                 {
                     // With no cutters or a failed split, the whole sheet is kept.
-                    uuu.Add(original);
+                    slottedU.Add(original);
                 }
             }
 
             // --- Bước 3: Tách và lọc surfV ---
-            List<Brep> vvv = new List<Brep>();
+            List<Brep> slottedV = new List<Brep>();
             foreach (var kvp in mapV)
             {
                 Brep original = kvp.Key.DuplicateBrep();
@@ -218,19 +218,19 @@ namespace BelbeVan.GH
                                 break;
                             }
                         }
-                        if (!intersectsCutter) vvv.Add(part);
+                        if (!intersectsCutter) slottedV.Add(part);
                     }
                 }
                 else
                 {
-                    vvv.Add(original);
+                    slottedV.Add(original);
                 }
             }
 
             // Thickening happens after slotting, so the slots cut through the full offset
             // thickness.
-            var lll = Useful.OffsetBrepBothside(uuu, t);
-            var www = Useful.OffsetBrepBothside(vvv, t);
+            var thickU = Useful.OffsetBrepBothside(slottedU, t);
+            var thickV = Useful.OffsetBrepBothside(slottedV, t);
 
             // 5. Baking nếu bật
             if (bake)
@@ -247,20 +247,20 @@ namespace BelbeVan.GH
                 var attrV = new Rhino.DocObjects.ObjectAttributes { LayerIndex = layerV.Index };
 
                 // Thêm U surfaces
-                foreach (var b in lll)
+                foreach (var b in thickU)
                 {
                     doc.Objects.AddBrep(b, attrU);
                 }
 
                 // Thêm V surfaces
-                foreach (var b in www)
+                foreach (var b in thickV)
                 {
                     doc.Objects.AddBrep(b, attrV);
                 }
             }
 
-            DA.SetDataList(0, lll);
-            DA.SetDataList(1, www);
+            DA.SetDataList(0, thickU);
+            DA.SetDataList(1, thickV);
         }
         public override void DrawViewportWires(IGH_PreviewArgs args)
         {

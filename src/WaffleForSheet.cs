@@ -50,7 +50,7 @@ namespace BelbeVan.GH
             double t = 0;
             double g = 0;
             bool flip = false;
-            double cutten = 10;
+            double cutLen = 10;
             Line cutLine = new Line();
 
             if (!DA.GetDataList(0, U)) return;
@@ -58,13 +58,13 @@ namespace BelbeVan.GH
             if (!DA.GetData(2, ref t)) return;
             if (!DA.GetData(3, ref g)) return;
             DA.GetData(4, ref flip);
-            DA.GetData(5, ref cutten);
+            DA.GetData(5, ref cutLen);
             DA.GetData(6, ref cutLine);
 
             Vector3d cutDir = cutLine.Direction;
             cutDir.Unitize();
 
-            double halftedge = t * 2;
+            double vBoxHalfThickness = t * 2;
             debugLinesU.Clear();
             debugLinesV.Clear();
 
@@ -75,15 +75,15 @@ namespace BelbeVan.GH
             // Sheets are treated as mid-surfaces; half the thickness is the offset to each face.
             double half = t / 2;
 
-            foreach (var a in U)
+            foreach (var uBrep in U)
             {
                 // Only the first face is offset and measured, so each sheet is expected to be a
                 // single-face Brep.
-                Brep offsetBrepU = a.Faces[0].Offset(half, 0.01).ToBrep();
+                Brep offsetBrepU = uBrep.Faces[0].Offset(half, 0.01).ToBrep();
 
-                foreach (var b in V)
+                foreach (var vBrep in V)
                 {
-                    Rhino.Geometry.Intersect.Intersection.BrepBrep(a, b, 0.01,
+                    Rhino.Geometry.Intersect.Intersection.BrepBrep(uBrep, vBrep, 0.01,
                                     out Curve[] crv, out var _);
                     if (crv != null)
                     {
@@ -96,7 +96,7 @@ namespace BelbeVan.GH
                             Point3d mid = curve.PointAtNormalizedLength(0.5);
 
                             // 1. Lấy hướng chính diện của box U (Z local)
-                            Vector3d normalU = a.Faces[0].NormalAt(0.5, 0.5);
+                            Vector3d normalU = uBrep.Faces[0].NormalAt(0.5, 0.5);
                             normalU.Unitize();
 
                             // 2. Hướng cắt từ start→end trên curve
@@ -116,51 +116,51 @@ namespace BelbeVan.GH
                             dir2.Unitize();
 
                             // 5. Kích thước
-                            double length = curve.GetLength() + cutten;
+                            double length = curve.GetLength() + cutLen;
 
-                            Interval j = new(0, length / 2);
-                            Interval k = new(-length / 2, 0);
+                            Interval spanU = new(0, length / 2);
+                            Interval spanV = new(-length / 2, 0);
 
-                            Vector3d d = cutDir1;
+                            Vector3d alongCut = cutDir1;
 
-                            bool c = false;
+                            bool reversed = false;
 
                             // If the crossing runs against the cut direction, the half-intervals
                             // swap so U and V keep the same sides of mid relative to cutDir.
                             if (cutDir1 * cutDir < 0)
                             {
-                                c = true;
-                                d = -cutDir1;
+                                reversed = true;
+                                alongCut = -cutDir1;
                             }
 
-                            if(c)
+                            if(reversed)
                             {
-                                j = new(-length / 2, 0);
-                                k = new(0, length / 2);
+                                spanU = new(-length / 2, 0);
+                                spanV = new(0, length / 2);
                             }
                             else
                             {
-                                j = new(0, length / 2);
-                                k = new(-length / 2, 0);
+                                spanU = new(0, length / 2);
+                                spanV = new(-length / 2, 0);
                             }
 
-                            Line l = new(mid, -d * length);
-                            Line ngc = new(mid, d * length);
+                            Line backArrow = new(mid, -alongCut * length);
+                            Line alongArrow = new(mid, alongCut * length);
 
 
                             if (flip)
                             {
                                 // Mirroring an interval reverses and negates it, e.g. [0, 22.5]
                                 // becomes [-22.5, 0].
-                                j = new(-j.T1, -j.T0);
-                                k = new(-k.T1, -k.T0);
-                                debugLinesU.Add(ngc);
-                                debugLinesV.Add(l);
+                                spanU = new(-spanU.T1, -spanU.T0);
+                                spanV = new(-spanV.T1, -spanV.T0);
+                                debugLinesU.Add(alongArrow);
+                                debugLinesV.Add(backArrow);
                             }
                             else
                             {
-                                debugLinesU.Add(l);
-                                debugLinesV.Add(ngc);
+                                debugLinesU.Add(backArrow);
+                                debugLinesV.Add(alongArrow);
                             }
 
                             // Frame cho U
@@ -172,20 +172,18 @@ namespace BelbeVan.GH
 
                             // Depth is measured from the face-to-face crossings of both V faces
                             // against the offset U face, taking the wider side plus the gap.
-                            double distA = distanceLineToSrf(half, offsetBrepU, b, planeUU, out _);
-                            double distB = distanceLineToSrf(-half, offsetBrepU, b, planeUU, out _);
+                            double distA = DistanceToOffsetCrossing(half, offsetBrepU, vBrep, planeUU, out _);
+                            double distB = DistanceToOffsetCrossing(-half, offsetBrepU, vBrep, planeUU, out _);
                             double depth = Math.Max(Math.Abs(distA), Math.Abs(distB)) + g;
 
-                            double deptth = halftedge;
-
                             // === Tạo brep cắt cho U (box) ===
-                            Box cutBoxU = new Box(planeU, j, new Interval(-depth, depth), new Interval(-t, t));
+                            Box cutBoxU = new Box(planeU, spanU, new Interval(-depth, depth), new Interval(-t, t));
                             Brep brepU = cutBoxU.ToBrep();
                             if (brepU != null)
-                                boxesChoU[a].Add(brepU);
+                                boxesChoU[uBrep].Add(brepU);
 
                             // === Frame cho V ===
-                            Vector3d normalV = b.Faces[0].NormalAt(0.5, 0.5);
+                            Vector3d normalV = vBrep.Faces[0].NormalAt(0.5, 0.5);
                             normalV.Unitize();
 
                             Vector3d dirV = cutDir1;
@@ -202,10 +200,10 @@ namespace BelbeVan.GH
                             Plane planeV = new Plane(mid, dirV, dir1V);
 
                             // === Tạo brep cắt cho V (box) ===
-                            Box cutBoxV = new Box(planeV, k, new Interval(-depth, depth), new Interval(-deptth, deptth));
+                            Box cutBoxV = new Box(planeV, spanV, new Interval(-depth, depth), new Interval(-vBoxHalfThickness, vBoxHalfThickness));
                             Brep brepV = cutBoxV.ToBrep();
                             if (brepV != null)
-                                boxesChoV[b].Add(brepV);
+                                boxesChoV[vBrep].Add(brepV);
                         }
                     }
                 }
@@ -214,19 +212,18 @@ namespace BelbeVan.GH
             List<Brep> resultU = CutWithBoxes(U, boxesChoU);
             List<Brep> resultV = CutWithBoxes(V, boxesChoV);
 
-            var uuu = Useful.OffsetBrepBothside(resultU, t);
-            var vvv = Useful.OffsetBrepBothside(resultV, t);
+            var thickU = Useful.OffsetBrepBothside(resultU, t);
+            var thickV = Useful.OffsetBrepBothside(resultV, t);
 
             // --- Output chỉ chứa các mảnh còn lại ---
-            DA.SetDataList(0, uuu);
-            DA.SetDataList(1, vvv);
+            DA.SetDataList(0, thickU);
+            DA.SetDataList(1, thickV);
         }
 
-        private double distanceLineToSrf(double half, Brep offsetBrepU, Brep surfV, Plane plane, out Brep offsetBrepV)
+        private double DistanceToOffsetCrossing(double half, Brep offsetBrepU, Brep surfV, Plane plane, out Brep offsetBrepV)
         {
-            var a = surfV.Faces[0].Offset(half, 0.01).ToBrep();
-            offsetBrepV = a;
-            Rhino.Geometry.Intersect.Intersection.BrepBrep(offsetBrepU, a, 0.01, out var crv, out _);
+            offsetBrepV = surfV.Faces[0].Offset(half, 0.01).ToBrep();
+            Rhino.Geometry.Intersect.Intersection.BrepBrep(offsetBrepU, offsetBrepV, 0.01, out var crv, out _);
             // With no crossing found the distance is 0, leaving the slot width at just the gap.
             if (crv == null || crv.Length == 0) return 0;
 
