@@ -59,13 +59,13 @@ namespace BelbeVan.GH
             if (count < 1) count = 1;
 
             // 1. Lists to store all tenons/mortises for each object
-            Dictionary<int, List<Brep>> ribTenons = new Dictionary<int, List<Brep>>();
             Dictionary<int, List<Brep>> panelMortises = new Dictionary<int, List<Brep>>();
+            Dictionary<int, List<Brep>> ribTenons = new Dictionary<int, List<Brep>>();
             
-            // ribTenons is keyed by panel index and panelMortises by rib index. Their lookups
+            // panelMortises is keyed by panel index and ribTenons by rib index. Their lookups
             // below use j and i to match.
-            for (int i = 0; i < panels.Count; i++) ribTenons[i] = new List<Brep>();
-            for (int i = 0; i < ribs.Count; i++) panelMortises[i] = new List<Brep>();
+            for (int i = 0; i < panels.Count; i++) panelMortises[i] = new List<Brep>();
+            for (int i = 0; i < ribs.Count; i++) ribTenons[i] = new List<Brep>();
 
             List<Curve> debugCurves = new List<Curve>();
             // The active document must exist here. There is no fallback tolerance.
@@ -121,7 +121,6 @@ namespace BelbeVan.GH
                                 Vector3d tan = editCrv.TangentAt(t);
                                 
                                 // Compute surface normal
-                                panel.ClosestPoint(pt);
                                 double u, v;
                                 
                                 Vector3d normal = Vector3d.Unset;
@@ -160,34 +159,34 @@ namespace BelbeVan.GH
                                 Plane sectionPlane = new Plane(pt, normal, extrudeDir);
 
                                 // Tenon
-                                double tenonSectionW_X = 50.0;         // Extent along the panel normal
-                                double tenonSectionW_Y = length;       // Joint Length
+                                double tenonNormalExtent = 50.0;     // Extent along the panel normal
+                                double tenonLength = length;         // Joint Length
                                 // The tenon extends height on each side of the intersection,
                                 // giving a total of 2×height. For example, H=5 gives 10.
-                                double tenonSectionW_Z = height * 2.0; // Tenon height on both sides
+                                double tenonHeight = height * 2.0;   // Tenon height on both sides
 
                                 Box boxTenon = new Box(sectionPlane,
-                                       new Interval(-tenonSectionW_X / 2.0, tenonSectionW_X / 2.0),
-                                       new Interval(-tenonSectionW_Z / 2.0, tenonSectionW_Z / 2.0),
-                                       new Interval(-tenonSectionW_Y / 2.0, tenonSectionW_Y / 2.0));
+                                       new Interval(-tenonNormalExtent / 2.0, tenonNormalExtent / 2.0),
+                                       new Interval(-tenonHeight / 2.0, tenonHeight / 2.0),
+                                       new Interval(-tenonLength / 2.0, tenonLength / 2.0));
 
                                 // Mortise
-                                double mortSectionW_X = length + gap;         // Joint length plus gap
+                                double mortiseLength = length + gap;               // Joint length plus gap
                                 // The gap is added once to the full size, not to each side. For
                                 // example, H=5 and G=0.2 give 10.2.
-                                double mortSectionW_Y = (height * 2.0) + gap; // Tenon height plus gap
-                                double mortSectionW_Z = tenonSectionW_X;      // Same extent along the normal as the tenon
+                                double mortiseHeight = (height * 2.0) + gap;       // Tenon height plus gap
+                                double mortiseNormalExtent = tenonNormalExtent;    // Same extent along the normal as the tenon
 
                                 Box boxMortise = new Box(sectionPlane,
-                                       new Interval(-mortSectionW_Z / 2.0, mortSectionW_Z / 2.0),
-                                       new Interval(-mortSectionW_Y / 2.0, mortSectionW_Y / 2.0),
-                                       new Interval(-mortSectionW_X / 2.0, mortSectionW_X / 2.0));
+                                       new Interval(-mortiseNormalExtent / 2.0, mortiseNormalExtent / 2.0),
+                                       new Interval(-mortiseHeight / 2.0, mortiseHeight / 2.0),
+                                       new Interval(-mortiseLength / 2.0, mortiseLength / 2.0));
 
-                                // The box lists are crossed on purpose. Mortise boxes go into
-                                // ribTenons[j], which is subtracted from panel j. Tenon boxes go
-                                // into panelMortises[i], which is unioned with rib i.
-                                ribTenons[j].Add(boxMortise.ToBrep());
-                                panelMortises[i].Add(boxTenon.ToBrep());
+                                // Mortise boxes go into panelMortises[j], which is subtracted
+                                // from panel j. Tenon boxes go into ribTenons[i], which is
+                                // unioned with rib i.
+                                panelMortises[j].Add(boxMortise.ToBrep());
+                                ribTenons[i].Add(boxTenon.ToBrep());
                             }
                         }
                     }
@@ -204,10 +203,10 @@ namespace BelbeVan.GH
                 // A null is added in place of a null rib, so output indices stay aligned with the
                 // inputs.
                 if (ribs[i] == null) { modifiedRibs.Add(null); continue; }
-                if (panelMortises[i].Count > 0)
+                if (ribTenons[i].Count > 0)
                 {
                     var unioned = new List<Brep> { ribs[i] };
-                    unioned.AddRange(panelMortises[i]);
+                    unioned.AddRange(ribTenons[i]);
                     // Only the first union result is kept. If the union fails, the unchanged rib
                     // is output.
                     Brep[] res = Brep.CreateBooleanUnion(unioned, tol);
@@ -228,11 +227,11 @@ namespace BelbeVan.GH
                 // A null is added in place of a null panel, so output indices stay aligned with
                 // the inputs.
                 if (panels[j] == null) { modifiedPanels.Add(null); continue; }
-                if (ribTenons[j].Count > 0)
+                if (panelMortises[j].Count > 0)
                 {
                     // All mortise boxes for a panel are subtracted in one call. Only the first
                     // resulting piece is kept.
-                    Brep[] res = Brep.CreateBooleanDifference(new List<Brep> { panels[j] }, ribTenons[j], tol);
+                    Brep[] res = Brep.CreateBooleanDifference(new List<Brep> { panels[j] }, panelMortises[j], tol);
                     if (res != null && res.Length > 0)
                         modifiedPanels.Add(res[0]);
                     else
