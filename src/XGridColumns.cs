@@ -89,7 +89,7 @@ namespace BelbeVan.GH
             DA.GetData(5, ref offsetLines);
 
             // Loại bỏ giá trị <= 0 hoặc quá nhỏ khi tính heights
-            const double tol0 = 2.3283064365386963E-10;
+            const double tol0 = RhinoMath.ZeroTolerance;
             // Heights at or below tol0 are dropped, so zero or negative entries never add a row.
             heights = heights.Where(h => h > tol0).ToList();
             if (heights.Count == 0)
@@ -219,8 +219,8 @@ namespace BelbeVan.GH
 
             // ================== 3. GOM CỘT NGANG VÀ ĐIỂM GIAO (bỏ hàng cuối) ==================
             List<Curve> horizontals = new List<Curve>();
-            DataTree<Point3d> intersectionsRaw = new DataTree<Point3d>();
-            DataTree<Point3d> intersectionsShift = new DataTree<Point3d>();
+            DataTree<Point3d> shiftedIntersections = new DataTree<Point3d>();
+            DataTree<Point3d> rawIntersections = new DataTree<Point3d>();
 
             // The last (lowest) row is left out of the horizontals and the intersection trees.
             // With a single row, nothing is output.
@@ -230,13 +230,13 @@ namespace BelbeVan.GH
                 Row row = rows[i];
                 horizontals.Add(row.Horizontal);
                 GH_Path path = new GH_Path(i);
-                // intersectionsShift receives the unshifted RawPts and is used only for the
-                // dimension dots. intersectionsRaw receives the jv-shifted ShiftPts and is the
-                // tree that is output and used for KRT.
+                // rawIntersections holds the unshifted RawPts and is used only for the dimension
+                // dots. shiftedIntersections holds the jv-shifted ShiftPts and is the tree that is
+                // output and used for KRT.
                 foreach (Point3d pt in row.RawPts)
-                    intersectionsShift.Add(pt, path);
+                    rawIntersections.Add(pt, path);
                 foreach (Point3d pt in row.ShiftPts)
-                    intersectionsRaw.Add(pt, path);
+                    shiftedIntersections.Add(pt, path);
             }
 
             // ================== 4. TẠO DIM TEXTDOTS =====================
@@ -247,11 +247,11 @@ namespace BelbeVan.GH
             double dimOffsetXVertical = 50.0;
 
             // 4.1 Khoảng cách giữa các điểm giao trên hàng trên cùng
-            if (intersectionsShift.BranchCount > 0)
+            if (rawIntersections.BranchCount > 0)
             {
                 // Branch 0 is the top row. Its points are ordered left to right because verticalXs
                 // is sorted ascending.
-                List<Point3d> topRaw = intersectionsShift.Branch(0);
+                List<Point3d> topRaw = rawIntersections.Branch(0);
                 if (topRaw != null && topRaw.Count >= 2)
                 {
                     // All dots for the top row sit 50 above it, centred between neighbouring
@@ -272,12 +272,12 @@ namespace BelbeVan.GH
             }
 
             // 4.2 Khoảng cách theo trục Y giữa các điểm trên cột ngoài cùng bên trái
-            if (intersectionsShift.BranchCount >= 2)
+            if (rawIntersections.BranchCount >= 2)
             {
                 List<Point3d> leftPoints = new List<Point3d>();
-                for (int br = 0; br < intersectionsShift.BranchCount; br++)
+                for (int br = 0; br < rawIntersections.BranchCount; br++)
                 {
-                    List<Point3d> pts = intersectionsShift.Branch(br);
+                    List<Point3d> pts = rawIntersections.Branch(br);
                     if (pts != null && pts.Count > 0)
                         leftPoints.Add(pts[0]);
                 }
@@ -299,7 +299,7 @@ namespace BelbeVan.GH
 
             // ================== 5. TẠO BỘ LINE KRT ======================
             List<Curve> krt = new List<Curve>();
-            int totalRows = intersectionsRaw.BranchCount;
+            int totalRows = shiftedIntersections.BranchCount;
             // KRT lines are built only when row shifts are supplied. rowShifts[k] applies to row
             // 2k.
             if (totalRows > 0 && rowShifts != null && rowShifts.Count > 0)
@@ -313,15 +313,15 @@ namespace BelbeVan.GH
                 for (int k = 0; k < rowsToProcess; k++)
                 {
                     int rowIndex = 2 * k;
-                    List<Point3d> raw = intersectionsRaw.Branch(rowIndex);
-                    if (raw == null || raw.Count < 2) continue;
+                    List<Point3d> shiftedRow = shiftedIntersections.Branch(rowIndex);
+                    if (shiftedRow == null || shiftedRow.Count < 2) continue;
 
                     Point3d? pLeftSrc = null; double bestLeftDist = double.MaxValue;
                     Point3d? pRightSrc = null; double bestRightDist = double.MaxValue;
 
                     // The line runs between the points nearest X=0 on each side. A point exactly
                     // at X=0 (the centre column) is never chosen.
-                    foreach (var pt in raw)
+                    foreach (var pt in shiftedRow)
                     {
                         if (pt.X < 0)
                         {
@@ -412,7 +412,7 @@ namespace BelbeVan.GH
             // The Dims geometry goes to output 3 and the KRT lines to output 4, matching the
             // registration order.
             DA.SetDataList(1, horizontals);
-            DA.SetDataTree(2, intersectionsRaw);
+            DA.SetDataTree(2, shiftedIntersections);
             DA.SetDataList(3, dimDots);
             DA.SetDataList(4, krt);
             DA.SetDataList(5, offsetVerticals);
