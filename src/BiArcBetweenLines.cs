@@ -146,14 +146,13 @@ namespace BelbeVan.GH
             n.Unitize();
 
             // normal của tiếp tuyến: pointThrough phải nằm theo hướng normal của tangent
-            var u = t;
             // w lies in the plane of t and v and is perpendicular to t, so the center must sit on
             // the line p0 + s*w.
-            var w = Vector3d.CrossProduct(n, u);
+            var w = Vector3d.CrossProduct(n, t);
             if (!w.Unitize() || w.IsTiny())
                 return false;
 
-            double vx = v * u;   // thành phần theo tangent
+            double vx = v * t;   // thành phần theo tangent
             double vy = v * w;   // thành phần theo normal
 
             if (Math.Abs(vy) < 1e-9)
@@ -168,7 +167,7 @@ namespace BelbeVan.GH
             if (radius < 1e-9)
                 return false; // coi như degenerate
 
-            var plane = new Plane(center, u, w); // mặt phẳng arc: trục X = t, trục Y = normal
+            var plane = new Plane(center, t, w); // mặt phẳng arc: trục X = t, trục Y = normal
             var circle = new Circle(plane, radius);
 
             // Xác định góc bắt đầu / kết thúc (so với tâm)
@@ -176,14 +175,14 @@ namespace BelbeVan.GH
             var r1 = pointThrough - center;
             // Angles are measured in the plane whose X axis is t, so the arc starts at angle a0 at
             // p0.
-            double a0 = Math.Atan2(r0 * w, r0 * u); // so với trục X (tangent)
-            double a1 = Math.Atan2(r1 * w, r1 * u) - a0;
+            double a0 = Math.Atan2(r0 * w, r0 * t); // so với trục X (tangent)
+            double sweep = Math.Atan2(r1 * w, r1 * t) - a0;
 
             // Chuẩn hoá đưa sweep về [0, 2pi): the arc always leaves p0 along the tangent
-            if (a1 < 0)
-                a1 += 2.0 * Math.PI;
+            if (sweep < 0)
+                sweep += 2.0 * Math.PI;
 
-            var interval = new Interval(a0, a0 + a1);
+            var interval = new Interval(a0, a0 + sweep);
             arc = new Arc(circle, interval);
 
             return arc.IsValid;

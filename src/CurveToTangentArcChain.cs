@@ -69,11 +69,10 @@ namespace BelbeVan.GH
             Vector3d d  = P1 - P0; if (!d.Unitize()) return Arc.Unset;
             Vector3d n = Vector3d.CrossProduct(t0, d); if (!n.Unitize()) return Arc.Unset;
 
-            Vector3d uCorr = t0;
-            Vector3d vPerp = Vector3d.CrossProduct(n, uCorr); if (!vPerp.Unitize()) return Arc.Unset;
+            Vector3d vPerp = Vector3d.CrossProduct(n, t0); if (!vPerp.Unitize()) return Arc.Unset;
 
             Vector3d w = P1 - P0;
-            double a = w * uCorr;
+            double a = w * t0;
             double b = w * vPerp;
             if (Math.Abs(b) < 1e-12) return Arc.Unset;
 
@@ -85,14 +84,14 @@ namespace BelbeVan.GH
             double radius = Math.Abs(R);
             if (radius <= RhinoMath.ZeroTolerance || double.IsNaN(radius) || double.IsInfinity(radius)) return Arc.Unset;
 
-            Vector3d yAxis = P0 - C; if (!yAxis.Unitize()) return Arc.Unset;
-            Vector3d xAxis = Vector3d.CrossProduct(n, yAxis); if (!xAxis.Unitize()) return Arc.Unset;
+            Vector3d xAxis = P0 - C; if (!xAxis.Unitize()) return Arc.Unset;
+            Vector3d yAxis = Vector3d.CrossProduct(n, xAxis); if (!yAxis.Unitize()) return Arc.Unset;
             // The plane's X axis points from centre to P0, so the arc starts at angle 0, exactly
             // at P0.
-            Plane pl = new Plane(C, yAxis, xAxis);
+            Plane pl = new Plane(C, xAxis, yAxis);
 
             Vector3d v1 = P1 - C;
-            double x = v1 * yAxis, y = v1 * xAxis;
+            double x = v1 * xAxis, y = v1 * yAxis;
             // The plane's Y axis is the start tangent, so the sweep toward P1 is taken in [0, 2π).
             double sweep = Math.Atan2(y, x);
             if (sweep < 0.0) sweep += 2.0 * Math.PI;
@@ -211,9 +210,8 @@ namespace BelbeVan.GH
                 pts.Add(P1f);
 
                 // cập nhật tangent chính xác
-                Vector3d rStart = P0 - arc.Center;
                 Vector3d rEnd   = P1f - arc.Center;
-                Vector3d tangEnd = Vector3d.CrossProduct(rStart, rEnd);
+                Vector3d tangEnd;
 
                 // Tangent at the arc end is the radius rotated 90 degrees in the arc plane,
                 // oriented to the sweep direction so the next arc continues with G1 continuity. The
