@@ -197,13 +197,13 @@ namespace BelbeVan.GH
 
         private static double ScoreParamPair(Curve a, Curve b, double pa, double pb)
         {
-            bool aIsStart = a.Domain.IsIncreasing;
-            bool bIsStart = b.Domain.IsIncreasing;
+            bool aIncreasing = a.Domain.IsIncreasing;
+            bool bIncreasing = b.Domain.IsIncreasing;
 
             // Maps a parameter to 0..1 of its domain; e.g. domain [2,6] with parameter 3 gives
             // 0.25.
-            double ta = aIsStart ? (pa - a.Domain.T0) / a.Domain.Length : pa;
-            double tb = bIsStart ? (pb - b.Domain.T0) / b.Domain.Length : pb;
+            double ta = aIncreasing ? (pa - a.Domain.T0) / a.Domain.Length : pa;
+            double tb = bIncreasing ? (pb - b.Domain.T0) / b.Domain.Length : pb;
 
             return Math.Abs(ta - tb);
         }

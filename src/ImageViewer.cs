@@ -162,7 +162,6 @@ namespace BelbeVan.GH
             if (bmp == null) return;
 
             var box = Bounds;
-            box.Inflate(0, 0);
             if (box.Width <= 10 || box.Height <= 10) return;
 
             int imgW = bmp.Width, imgH = bmp.Height;

@@ -7,7 +7,6 @@ using Rhino.Geometry;
 using BelbeVan.Helps;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
-using System.Runtime.CompilerServices;
 
 namespace BelbeVan.GH
 {
@@ -58,7 +57,7 @@ namespace BelbeVan.GH
             List<Curve> extendedCurves = new List<Curve>(); // Lưu curve sau khi Extend
             List<Brep> straightPipes = new List<Brep>();   // Lưu Pipe thẳng
             Dictionary<int, List<Brep>> pipeCutters = new Dictionary<int, List<Brep>>(); // Map: PipeIndex -> List các Cutters tác động vào nó
-            List<Surface> pCutters = new List<Surface>(); // Tất cả mặt cắt để xuất ra
+            List<Surface> allCutters = new List<Surface>(); // Tất cả mặt cắt để xuất ra
 
             // 1.1 Extend và tạo Pipe mẫu
             for (int i = 0; i < centerCurves.Count; i++)
@@ -164,7 +163,7 @@ namespace BelbeVan.GH
                                 // Lưu vào list cutters của chính 2 pipe này
                                 pipeCutters[i].Add(cutter);
                                 pipeCutters[j].Add(cutter);
-                                pCutters.Add(cutter.Surfaces[0]);
+                                allCutters.Add(cutter.Surfaces[0]);
                             }
                         }
                     }
@@ -187,7 +186,7 @@ namespace BelbeVan.GH
                     Brep trimCutter = CreateBigCutter(trimPlane, radius);
 
                     pipeCutters[i].Add(trimCutter);
-                    pCutters.Add(trimCutter.Surfaces[0]);
+                    allCutters.Add(trimCutter.Surfaces[0]);
                 }
 
                 // Check END
@@ -198,7 +197,7 @@ namespace BelbeVan.GH
                     Brep trimCutter = CreateBigCutter(trimPlane, radius);
 
                     pipeCutters[i].Add(trimCutter);
-                    pCutters.Add(trimCutter.Surfaces[0]);
+                    allCutters.Add(trimCutter.Surfaces[0]);
                 }
             }
 
@@ -206,7 +205,7 @@ namespace BelbeVan.GH
             // Giờ đây mỗi Pipe tự giữ danh sách cutter của riêng nó.
             // Chỉ cần cắt tay riêng từng cái.
 
-            var resTre = new GH_Structure<GH_Brep>();
+            var resultTree = new GH_Structure<GH_Brep>();
 
             // Output branch {i} matches input index i; null curves leave their branch empty.
             for (int i = 0; i < straightPipes.Count; i++)
@@ -224,7 +223,7 @@ namespace BelbeVan.GH
                         // Trường hợp pipe lẻ loi (không có giao cắt gì), vẫn cho ra pipe tròn chuẩn có mũ
                         Brep[] standardPipe = Brep.CreatePipe(centerCurves[i], radius, true, PipeCapMode.Flat, true, tol, 0.1);
                         if (standardPipe != null && standardPipe.Length > 0)
-                            resTre.Append(new GH_Brep(standardPipe[0]), path);
+                            resultTree.Append(new GH_Brep(standardPipe[0]), path);
                     }
                     else
                     {
@@ -242,21 +241,21 @@ namespace BelbeVan.GH
                             // The kept piece is the one nearest the original curve's midpoint,
                             // meaning the segment between the cutters; the extension stubs lie
                             // farther away.
-                            var bestPiece = splitResult.OrderBy(b => b.ClosestPoint(mid).DistanceTo(mid)).ToList();
+                            var piecesByDistance = splitResult.OrderBy(b => b.ClosestPoint(mid).DistanceTo(mid)).ToList();
 
-                            resTre.Append(new GH_Brep(bestPiece[0]), path);
+                            resultTree.Append(new GH_Brep(piecesByDistance[0]), path);
                         }
                         else
                         {
                             // Fallback: Nếu split lỗi (mất vật thể), giữ nguyên pipe thẳng (chưa cắt)
-                            resTre.Append(new GH_Brep(pipe), path);
+                            resultTree.Append(new GH_Brep(pipe), path);
                         }
                     }
                 }
             }
 
-            DA.SetDataTree(0, resTre);
-            DA.SetDataList(1, pCutters);
+            DA.SetDataTree(0, resultTree);
+            DA.SetDataList(1, allCutters);
         }
 
         // Helper: Tạo cutter khổng lồ

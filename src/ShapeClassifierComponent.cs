@@ -493,9 +493,9 @@ namespace BelbeVan.GH
                 // share VoxelResolution, so the vectors have equal length.
                 var lst = new List<double>(32 + (voxelHist?.Length ?? 0))
             {
-                (double)faceCount,
-                (double)edgeCount,
-                (double)vertCount,
+                faceCount,
+                edgeCount,
+                vertCount,
                 lVol, lArea, lLen,
                 lI1, lI2, lI3,
                 bbX, bbY, bbZ,

@@ -243,17 +243,17 @@ namespace BelbeVan.GH
         /// </summary>
         private static GeometryBase TryExtractGeometry(IGH_GeometricGoo goo)
         {
-            GeometryBase brep;
+            GeometryBase geometry;
             Circle circle;
             Arc arc;
             Box box;
             Line line;
             Point3d pt;
 
-            if ((brep = Useful.ConvertGooToBrep(goo)) != null) return brep;
-            if ((brep = Useful.ConvertGooToSurface(goo)) != null) return brep;
-            if ((brep = Useful.ConvertGooToCurve(goo)) != null) return brep;
-            if ((brep = Useful.ConvertGooToExtrusion(goo)) != null) return brep;
+            if ((geometry = Useful.ConvertGooToBrep(goo)) != null) return geometry;
+            if ((geometry = Useful.ConvertGooToSurface(goo)) != null) return geometry;
+            if ((geometry = Useful.ConvertGooToCurve(goo)) != null) return geometry;
+            if ((geometry = Useful.ConvertGooToExtrusion(goo)) != null) return geometry;
 
             circle = Useful.ConvertGooToCircle(goo);
             if (circle.IsValid) return new ArcCurve(circle);
